@@ -1,6 +1,7 @@
 using System;
 
 using FenvoNex.Plugin;
+using Global = FenvoNex.Plugin.Global;
 using AxSHDocVw;
 using mshtml;
 
@@ -39,7 +40,7 @@ namespace FenvoNex
             String strTransFunctionName = "SPBrowser."+strFunctionName;
             bool bFound = false;
             object returnFunc = null;
-            IPlugin pluginF = (IPlugin)Global.Plugins.HashPluginType[strTransFunctionName];
+            IPlugin pluginF = Global.Plugins.AvailablePlugins.Find((string)Global.Plugins.HashPluginType[strTransFunctionName]).Instance;
             // The browser must be bound to the plugin before any of its functions run, because the
             // functions act on that browser.
             pluginF.defineBrowser(ref axWebBrowser1);
@@ -78,7 +79,7 @@ namespace FenvoNex
             String strTransFunctionName = "SPBrowserObject." + strFunctionName;
             bool bFound = false;
             object returnFunc = null;
-            IPlugin pluginF = (IPlugin)Global.Plugins.HashPluginType[strTransFunctionName];
+            IPlugin pluginF = Global.Plugins.AvailablePlugins.Find((string)Global.Plugins.HashPluginType[strTransFunctionName]).Instance;
             pluginF.defineBrowser(ref axWebBrowser1);
             foreach (ISPBrowserObjectFunction funcF in pluginF.theSPBrowserObjectFunctions)
             {
@@ -114,7 +115,7 @@ namespace FenvoNex
             String strTransFunctionName = "SPBrowser." + strFunctionName;
             bool bFound = false;
             object returnFunc = null;
-            IPlugin pluginF = (IPlugin)Global.Plugins.HashPluginType[strTransFunctionName];
+            IPlugin pluginF = Global.Plugins.AvailablePlugins.Find((string)Global.Plugins.HashPluginType[strTransFunctionName]).Instance;
             pluginF.defineBrowser(ref axWebBrowser1);
             foreach (ISPBrowserCollectionFunction funcF in pluginF.theSPBrowserCollectionFunctions)
             {

@@ -36,6 +36,29 @@ namespace FenvoNex
         private int countDocumentComplete;
         #endregion
 
+        /// <summary>
+        /// Drives the browser control for a script. A reference that UIControler.validateString
+        /// refuses is refused.
+        /// </summary>
+        public SPBrowser(ref AxSHDocVw.AxWebBrowser axWebBrowser, string reference)
+        {
+            if (!UIControler.Create().validateString(reference))
+            {
+                throw new ArgumentException("This browser reference is not valid.");
+            }
+            strReference = reference;
+            localBrowser = axWebBrowser;
+            ie_events = (SHDocVw.WebBrowserClass)localBrowser.GetOcx();
+            ie_events.NavigateComplete2 += new DWebBrowserEvents2_NavigateComplete2EventHandler(NavigComplete);
+            ie_events.BeforeNavigate += new DWebBrowserEvents_BeforeNavigateEventHandler(OnBeforeNavigate);
+            ie_events.NavigateError += new DWebBrowserEvents2_NavigateErrorEventHandler(NavigError);
+            localBrowser.NewWindow2 += new AxSHDocVw.DWebBrowserEvents2_NewWindow2EventHandler(NewWindow2);
+            popUpsToKill = new System.Collections.Queue();
+            KeysToPopUp = new System.Collections.Queue();
+            aPopUpTimer = new System.Timers.Timer(1000);
+            aPopUpTimer.Elapsed += new ElapsedEventHandler(aPopUpTimer_Elapsed);
+        }
+
         [DllImport("user32.dll", EntryPoint = "GetDC")]
         private static extern IntPtr GetDC(IntPtr hdc);
 
@@ -1238,16 +1261,6 @@ namespace FenvoNex
                                     {
                                         conditionsOk = false;
                                     }
-                                    else
-                                    {
-                                        conditionsOk = true;
-                                        // Only an element that passes an "_html_contains" test is
-                                        // added to the result. Conditions on plain attributes or
-                                        // text alone never add an element. An element can be added
-                                        // more than once if several "_html_contains" conditions
-                                        // pass.
-                                        elements.Enqueue(element);
-                                    }
                                 }
                                 else
                                 {
@@ -1264,6 +1277,9 @@ namespace FenvoNex
                     // On quitte la lecture des conditions si l'une est mauvaise
                     if (!conditionsOk) break;
                 }
+
+                // An element that passes every condition joins the result.
+                if (conditionsOk) elements.Enqueue(element);
             }
 
        

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Threading;
 using mshtml;
 using SHDocVw;
+using BMethodAttribute = FenvoNex.BMethod;
 
 namespace FenvoNex
 {
@@ -56,7 +57,7 @@ namespace FenvoNex
 			for(int i=0; i<objCol.Length; i++)
 			{
 				theBrowserObjects[i] = objCol[i];
-				currentPosition = 0;
+				currentPosition = -1;
 			}
 		}
 
@@ -82,17 +83,17 @@ namespace FenvoNex
 		}
 
 		[BMethodAttribute("Go to the next element in the collection. If the browser is on another page, goes back to the page containing the element.",true)]
-		[BSignatureAttribute("bool moveNext()")]
+		[BSignature("bool moveNext()")]
 		public bool moveNext()
 		{
 			if (theBrowserObjects.Length==0)
 			{
 				return false;
 			}
-			// Position 0 is the starting point and moveNext increments before it reads. The last
-			// valid index is Length-1, so the position must be at most Length-2 before stepping.
-			// For example, with 3 elements moveNext succeeds while the position is 0 or 1 and
-			// returns false at 2.
+			// The position starts before the first element and moveNext increments before it reads.
+			// The last valid index is Length-1, so the position must be at most Length-2 before
+			// stepping. For example, with 3 elements moveNext succeeds while the position is -1, 0
+			// or 1 and returns false at 2.
 			if ( (this.currentPosition>(theBrowserObjects.Length-2)))
 			{
 				return false;
@@ -182,8 +183,7 @@ namespace FenvoNex
 				}
 			}
 
-			// The element at index 0 is never made current by moveNext. The first successful call
-			// lands on index 1.
+			// The first successful call lands on index 0.
 			currentPosition++;
 
 			currentElement = theBrowserObjects[currentPosition];

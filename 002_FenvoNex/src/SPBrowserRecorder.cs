@@ -11,7 +11,7 @@ namespace FenvoNex
 	/// <summary>
 	/// Summary description for Browser.
 	/// </summary>
-	public class SPBrowserRecorder
+	public partial class SPBrowserRecorder
 	{
 		/// <summary>
 		/// GetDC, ReleaseDC and BitBlt are declared here but none of them is called in this class.

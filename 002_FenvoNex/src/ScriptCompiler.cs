@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using FenvoNex.Compiler;
 using FenvoNex.Plugin;
+using Global = FenvoNex.Plugin.Global;
 
 namespace FenvoNex
 {
@@ -121,8 +122,8 @@ namespace FenvoNex
                             // becomes executeSPBrowserFunction("foo",a,b) and foo() becomes
                             // executeSPBrowserFunction("foo"). The text after "(", including ")",
                             // is kept as it is.
-                            int i = dataArray[iArrayI, 2].IndexOf("(");
-                            int j = dataArray[iArrayI, 2].LastIndexOf(")");
+                            int i = dataArray[iArrayI, 1].IndexOf("(");
+                            int j = dataArray[iArrayI, 1].LastIndexOf(")");
                             if ((i != -1) && (i != dataArray[iArrayI, 1].Length) && (j != -1) && (j > i))
                             {
                                 String macroParam = dataArray[iArrayI, 1].Substring(i + 1, j - i - 1);
@@ -177,8 +178,8 @@ namespace FenvoNex
                             strTmpSourcecode += strSourceBlocks.getDebugStatement(macroNumber);
                         }
                         strTmpMacroCode = strSourceBlocks.getMacroCallSource(nMacroCounter, strSentBrowser);
-                        if (aMacroCmdType == "NewZENMERA.SPBrowserObject")
-                            strTmpMacroCode += "browserObject = (NewZENMERA.SPBrowserObject)MacroObject;\n";
+                        if (aMacroCmdType == "FenvoNex.SPBrowserObject")
+                            strTmpMacroCode += "browserObject = (FenvoNex.SPBrowserObject)MacroObject;\n";
                         else
                             strTmpMacroCode += "object object" + nMacroCounter.ToString() + " = MacroObject;\n";
 
@@ -225,7 +226,7 @@ namespace FenvoNex
                         if (dataArray[iArrayI, 4] == "changeCurrentBrowser")
                         {
                             int nBrowserIndex = dataArray[iArrayI, 4].IndexOf("changeCurrentBrowser");
-                            int nBrowserNumber = System.Convert.ToInt32(dataArray[iArrayI, 1].Substring(nBrowserIndex + 21, 1));
+                            int nBrowserNumber = System.Convert.ToInt32(dataArray[iArrayI, 2].Substring(nBrowserIndex + 21, 1));
                             if (nBrowserNumber == 0)
                                 strSentBrowser = "localBrowser";
                             if (nBrowserNumber == 1)

@@ -931,8 +931,14 @@ namespace FenvoNex
                     strCompileErrors = strCompileErrors +  "Error in the ZENMERA macro directives (## commands)\n";
                     strCompileErrors = strCompileErrors +  "------------------------------------------------------------------------";
                     strCompileErrors = strCompileErrors +  "------------------------------------------------------------------------\n";
+                    // This compiler names a command's evaluator class in the error's file, not in its
+                    // text: getCorrectedError reads it from the text's end.
+                    string strErrorText = cr.Errors[x].ErrorText;
+                    string strErrorFile = Path.GetFileName("" + cr.Errors[x].FileName);
+                    if (strErrorFile.StartsWith("FenvoNex.evaluator"))
+                        strErrorText += "the class or namespace '" + strErrorFile + "'";
                     strCompileErrors = strCompileErrors + "Error Description: " + 
-                        ScriptCompiler.Create().getCorrectedError( cr.Errors[x].ErrorText );
+                        ScriptCompiler.Create().getCorrectedError( strErrorText );
                     strCompileErrors = strCompileErrors + "\n";
                     strCompileErrors = strCompileErrors + "\n";
                         

@@ -1,0 +1,154 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace FenvoNex.Tests
+{
+    /// <summary>
+    /// Each mode of the start, as a user runs it.
+    /// </summary>
+    public class StartTests
+    {
+        private static string Page()
+        {
+            return Start.Folder("page.html", "<html><head><title>Team</title></head><body><p id='a'>Ann</p><p>Bob</p></body></html>");
+        }
+
+        private static string GoTo(string dir)
+        {
+            return "## browser.goToURL(@\"" + Path.Combine(dir, "page.html") + "\");";
+        }
+
+        [Fact]
+        public void RunsAScriptOnALocalPage()
+        {
+            string dir = Page();
+            int exitCode;
+            File.WriteAllLines(Path.Combine(dir, "s.txt"), new[] {
+                GoTo(dir),
+                "## name = browser.getCurrentPageName();",
+                "## bob = browser.findFromText(\"p\", \"Bo\");",
+                "Console.WriteLine(\"Page \" + name + \" has \" + bob.getText());" });
+            string output = Start.Run(out exitCode, Path.Combine(dir, "s.txt"));
+            Assert.Contains("Page Team has Bob", output);
+            Assert.Equal(0, exitCode);
+        }
+
+        [Fact]
+        public void ReportsAnUnknownCommandAsAMacroError()
+        {
+            string dir = Page();
+            string output = Start.Script(dir, GoTo(dir), "## x = browser.noSuchCommand();");
+            Assert.Contains("Could not identify the function noSuchCommand", output);
+        }
+
+        [Fact]
+        public void ReportsACSharpErrorInACommandWithItsLine()
+        {
+            string dir = Page();
+            int exitCode;
+            File.WriteAllLines(Path.Combine(dir, "s.txt"), new[] { GoTo(dir), "", "## browser.goToURL(unknownName);" });
+            string output = Start.Run(out exitCode, Path.Combine(dir, "s.txt"));
+            Assert.Contains("unknownName' does not exist in the current context in line 3", output);
+            Assert.Equal(1, exitCode);
+        }
+
+        [Fact]
+        public void ReportsAnExceptionInACommandWithItsLine()
+        {
+            string dir = Page();
+            string output = Start.Script(dir, GoTo(dir),
+                "## nobody = browser.findFromText(\"p\", \"Zed\");",
+                "## text = nobody.getText();",
+                "Console.WriteLine(\"still running\");");
+            Assert.Contains("Error in line 3: Object reference not set", output);
+            Assert.Contains("still running", output);
+        }
+
+        [Fact]
+        public void DebugShowsEachLineWithTheVariablesAndWaitsForEnter()
+        {
+            string dir = Page();
+            File.WriteAllLines(Path.Combine(dir, "s.txt"), new[] {
+                GoTo(dir),
+                "int count = 5;",
+                "## name = browser.getCurrentPageName();",
+                "Console.WriteLine(\"name is \" + name);" });
+            StringWriter output = new StringWriter();
+            TextWriter oldOut = Console.Out;
+            TextReader oldIn = Console.In;
+            WaitingReader enter = new WaitingReader();
+            Console.SetOut(TextWriter.Synchronized(output));
+            Console.SetIn(enter);
+            try
+            {
+                Thread run = new Thread(() => Program.Main(new[] { "-debug", Path.Combine(dir, "s.txt") }));
+                run.Start();
+                Assert.True(Wait(() => output.ToString().Contains("Line 1")));
+                Thread.Sleep(1500);
+                Assert.DoesNotContain("Line 3", output.ToString());
+                enter.Give();
+                Assert.True(Wait(() => output.ToString().Contains("Line 3")));
+                Assert.Contains("count = 5;", output.ToString());
+                Assert.Contains("name = null;", output.ToString());
+                Assert.DoesNotContain("name is", output.ToString());
+                enter.Give();
+                Assert.True(run.Join(20000));
+                Assert.Contains("name is Team", output.ToString());
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+                Console.SetIn(oldIn);
+            }
+        }
+
+        [Fact]
+        public void CheckReportsTheErrorLineOfTheScript()
+        {
+            string dir = Page();
+            File.WriteAllLines(Path.Combine(dir, "s.txt"), new[] { GoTo(dir), "## name = browser.getCurrentPageName();", "int n = name;" });
+            int exitCode;
+            string output = Start.Run(out exitCode, "-check", Path.Combine(dir, "s.txt"));
+            Assert.Contains("Line Text: int n = name;", output);
+            Assert.Contains("Line Number: 3", output);
+            Assert.Equal(1, exitCode);
+        }
+
+        [Fact]
+        public void BuildWritesAProgramThatRunsTheScriptOnItsOwn()
+        {
+            string dir = Page();
+            File.WriteAllLines(Path.Combine(dir, "s.txt"), new[] {
+                GoTo(dir),
+                "## ann = browser.findFromText(\"p\", \"An\");",
+                "Console.WriteLine(\"built found \" + ann.getText());" });
+            int exitCode;
+            Start.Run(out exitCode, "-build", "BuiltScript", Path.Combine(dir, "s.txt"));
+            Assert.Equal(0, exitCode);
+            // Where the program writes it: the test host's base folder may lack its final slash.
+            string exe = AppDomain.CurrentDomain.BaseDirectory + "BuiltScript.exe";
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\"");
+            info.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(typeof(Program).Assembly.Location);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            using (Process program = Process.Start(info))
+            {
+                string output = program.StandardOutput.ReadToEnd();
+                program.WaitForExit();
+                Assert.Contains("built found Ann", output);
+            }
+        }
+
+        internal static bool Wait(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++)
+            {
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+    }
+}
