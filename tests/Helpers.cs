@@ -37,8 +37,7 @@ namespace FenvoNex.Tests
             string file = Path.Combine(dir, "script.txt");
             File.WriteAllLines(file, lines);
             int exitCode;
-            string output = Run(out exitCode, file);
-            return output;
+            return Run(out exitCode, file);
         }
 
         /// <summary>

@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using mshtml;
+using Xunit;
+
+namespace FenvoNex.Tests
+{
+    public class RecorderTests
+    {
+        [Fact]
+        public void RecordedClicksBecomeAScriptThatFindsTheSameElements()
+        {
+            string dir = Start.Folder("form.html", "<html><body><form>"
+                + "<input type=\"checkbox\" name=\"tea\"> Tea <input type=\"checkbox\" name=\"milk\"> Milk"
+                + "</form></body></html>");
+            string page = Path.Combine(dir, "form.html");
+            StringWriter output = new StringWriter();
+            TextWriter oldOut = Console.Out;
+            TextReader oldIn = Console.In;
+            WaitingReader enter = new WaitingReader();
+            Console.SetOut(TextWriter.Synchronized(output));
+            Console.SetIn(enter);
+            try
+            {
+                Thread record = new Thread(() => Program.Main(new[] { "-record", page }));
+                record.Start();
+                MainForm window = null;
+                Assert.True(StartTests.Wait(() =>
+                {
+                    window = Application.OpenForms.Count > 0 ? Application.OpenForms[0] as MainForm : null;
+                    return window != null && window.axWebBrowser1.Document != null;
+                }));
+                HTMLDocument document = (HTMLDocument)window.axWebBrowser1.Document;
+                ((IHTMLElement)document.getElementsByTagName("input").item(1, 1)).click();
+                Thread.Sleep(1000);
+                ((IHTMLElement)document.getElementsByTagName("input").item(0, 0)).click();
+                enter.Give();
+                Assert.True(record.Join(20000));
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+                Console.SetIn(oldIn);
+            }
+            string[] script = output.ToString().Replace(" \n", "\n").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(new[] {
+                "## browser.goToURL(\"" + page + "\");",
+                "## BOobject1 = browser.getBrowserObjectFromTagCond(\"INPUT\",@\"name=\"\"milk\"\",type=\"\"checkbox\"\"\");",
+                "## bool1 = BOobject1.doClick();",
+                "## BOobject2 = browser.getBrowserObjectFromTagCond(\"INPUT\",@\"name=\"\"tea\"\",type=\"\"checkbox\"\"\");",
+                "## bool2 = BOobject2.doClick();" }, Array.ConvertAll(script, line => line.Trim()));
+
+            string replay = Start.Script(dir, output.ToString() + "\nConsole.WriteLine(\"replayed \" + BOobject1.getHTML() + BOobject2.getHTML());");
+            Assert.Contains("replayed <input type=\"checkbox\" name=\"milk\" checked=\"checked\"><input type=\"checkbox\" name=\"tea\" checked=\"checked\">", replay);
+        }
+
+        [Fact]
+        public void SetLinesSplitsALineHoldingSeveralCommands()
+        {
+            ScriptRecorder recorder = ScriptRecorder.getInstance();
+            recorder.setLines(new[] { "## a = browser.Back(); ## b = browser.Forward();", "##c = browser.wait();" });
+            Assert.Equal(new[] { "## a = browser.Back(); ", "## b = browser.Forward();", "## c = browser.wait();" }, recorder.getLines());
+        }
+    }
+}
