@@ -303,8 +303,8 @@ namespace FenvoNex.Tests
             Plugins.FindPlugins();
             try
             {
-                Assert.Equal(" t = browser.getHTML();\n//  macro interval 5\n// ## m = browser.getEmails();\nint x;\n",
-                    SourceHandler.prepareSourceFirstPassCompilation(new[] { "## t = browser.getHTML();", "## macro interval 5", "## m = browser.getEmails();", "int x;" }));
+                Assert.Equal(" t = browser.getHTML();\n//  macro interval 5\n// ## m = browser.getEmails();\n// ## browser.getEmails();\nint x;\n",
+                    SourceHandler.prepareSourceFirstPassCompilation(new[] { "## t = browser.getHTML();", "## macro interval 5", "## m = browser.getEmails();", "## browser.getEmails();", "int x;" }));
             }
             finally
             {

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.IO;
+using System.Windows.Forms;
 using AxSHDocVw;
 using FenvoNex.Plugin.Global;
 using Xunit;
@@ -48,6 +49,13 @@ namespace FenvoNex.Tests
                 Assert.Contains("getEmails", commands.ToArray());
                 Assert.Contains("string[] getPhoneNumbers()\nReturn all phone numbers (US, French, German, Japanese) of the current page in a string array. ", comments.ToArray());
                 Assert.Equal(commands.Count, comments.Count);
+                MainForm window = new MainForm();
+                window.Show();
+                TabControl.TabPageCollection tabs = ((TabControl)window.Controls[0]).TabPages;
+                Assert.Equal(4, tabs.Count);
+                Assert.Equal("Phone explorer", tabs[3].Text);
+                Assert.Same(Plugins.AvailablePlugins.Find("Phone explorer").Instance.MainInterface, tabs[3].Controls[0]);
+                window.Close();
             }
             finally
             {

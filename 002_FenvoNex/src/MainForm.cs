@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using AxSHDocVw;
@@ -93,7 +94,16 @@ namespace FenvoNex
 		{
 			Load += delegate
 			{
-				if (!MacroRunner.Create().runScript(strScriptFile, ref axWebBrowser1, ref axWebBrowser2, ref axWebBrowser3))
+				bool isStarted = false;
+				try
+				{
+					isStarted = MacroRunner.Create().runScript(strScriptFile, ref axWebBrowser1, ref axWebBrowser2, ref axWebBrowser3);
+				}
+				catch (IOException e)
+				{
+					Console.WriteLine(e.Message);
+				}
+				if (!isStarted)
 				{
 					Console.WriteLine("The script could not be compiled or started.");
 					exitCode = 1;

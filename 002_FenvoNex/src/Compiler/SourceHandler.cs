@@ -123,7 +123,7 @@ namespace FenvoNex.Compiler
 
 			for (int i=0; i<strArrSourceParsed.GetLength(0); i++)
 			{
-				if (strArrSourceParsed[i, 0]=="OA=BROWSER.F()" ) 
+				if (strArrSourceParsed[i, 0]=="OA=BROWSER.F()" || strArrSourceParsed[i, 0]=="BROWSER.F()") 
 				{
 					if (Plugins.SPBrowserCommandList.Contains(strArrSourceParsed[i, 4]))
 					{
