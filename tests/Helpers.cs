@@ -56,6 +56,33 @@ namespace FenvoNex.Tests
     }
 
     /// <summary>
+    /// The start running on its own thread, its console output read and its Enter given by the
+    /// test.
+    /// </summary>
+    public class Running : IDisposable
+    {
+        public readonly StringWriter Output = new StringWriter();
+        public readonly WaitingReader Enter = new WaitingReader();
+        public readonly Thread Thread;
+        private readonly TextWriter oldOut = Console.Out;
+        private readonly TextReader oldIn = Console.In;
+
+        public Running(params string[] args)
+        {
+            Console.SetOut(TextWriter.Synchronized(Output));
+            Console.SetIn(Enter);
+            Thread = new Thread(() => Program.Main(args));
+            Thread.Start();
+        }
+
+        public void Dispose()
+        {
+            Console.SetOut(oldOut);
+            Console.SetIn(oldIn);
+        }
+    }
+
+    /// <summary>
     /// A console input whose lines come only when the test gives them.
     /// </summary>
     public class WaitingReader : TextReader

@@ -16,16 +16,9 @@ namespace FenvoNex.Tests
                 + "<input type=\"checkbox\" name=\"tea\"> Tea <input type=\"checkbox\" name=\"milk\"> Milk"
                 + "</form></body></html>");
             string page = Path.Combine(dir, "form.html");
-            StringWriter output = new StringWriter();
-            TextWriter oldOut = Console.Out;
-            TextReader oldIn = Console.In;
-            WaitingReader enter = new WaitingReader();
-            Console.SetOut(TextWriter.Synchronized(output));
-            Console.SetIn(enter);
-            try
+            string recorded;
+            using (Running record = new Running("-record", page))
             {
-                Thread record = new Thread(() => Program.Main(new[] { "-record", page }));
-                record.Start();
                 MainForm window = null;
                 Assert.True(StartTests.Wait(() =>
                 {
@@ -36,15 +29,11 @@ namespace FenvoNex.Tests
                 ((IHTMLElement)document.getElementsByTagName("input").item(1, 1)).click();
                 Thread.Sleep(1000);
                 ((IHTMLElement)document.getElementsByTagName("input").item(0, 0)).click();
-                enter.Give();
-                Assert.True(record.Join(20000));
+                record.Enter.Give();
+                Assert.True(record.Thread.Join(20000));
+                recorded = record.Output.ToString();
             }
-            finally
-            {
-                Console.SetOut(oldOut);
-                Console.SetIn(oldIn);
-            }
-            string[] script = output.ToString().Replace(" \n", "\n").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] script = recorded.Replace(" \n", "\n").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(new[] {
                 "## browser.goToURL(\"" + page + "\");",
                 "## BOobject1 = browser.getBrowserObjectFromTagCond(\"INPUT\",@\"name=\"\"milk\"\",type=\"\"checkbox\"\"\");",
@@ -52,7 +41,7 @@ namespace FenvoNex.Tests
                 "## BOobject2 = browser.getBrowserObjectFromTagCond(\"INPUT\",@\"name=\"\"tea\"\",type=\"\"checkbox\"\"\");",
                 "## bool2 = BOobject2.doClick();" }, Array.ConvertAll(script, line => line.Trim()));
 
-            string replay = Start.Script(dir, output.ToString() + "\nConsole.WriteLine(\"replayed \" + BOobject1.getHTML() + BOobject2.getHTML());");
+            string replay = Start.Script(dir, recorded + "\nConsole.WriteLine(\"replayed \" + BOobject1.getHTML() + BOobject2.getHTML());");
             Assert.Contains("replayed <input type=\"checkbox\" name=\"milk\" checked=\"checked\"><input type=\"checkbox\" name=\"tea\" checked=\"checked\">", replay);
         }
 

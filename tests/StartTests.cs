@@ -76,32 +76,19 @@ namespace FenvoNex.Tests
                 "int count = 5;",
                 "## name = browser.getCurrentPageName();",
                 "Console.WriteLine(\"name is \" + name);" });
-            StringWriter output = new StringWriter();
-            TextWriter oldOut = Console.Out;
-            TextReader oldIn = Console.In;
-            WaitingReader enter = new WaitingReader();
-            Console.SetOut(TextWriter.Synchronized(output));
-            Console.SetIn(enter);
-            try
+            using (Running run = new Running("-debug", Path.Combine(dir, "s.txt")))
             {
-                Thread run = new Thread(() => Program.Main(new[] { "-debug", Path.Combine(dir, "s.txt") }));
-                run.Start();
-                Assert.True(Wait(() => output.ToString().Contains("Line 1")));
+                Assert.True(Wait(() => run.Output.ToString().Contains("Line 1")));
                 Thread.Sleep(1500);
-                Assert.DoesNotContain("Line 3", output.ToString());
-                enter.Give();
-                Assert.True(Wait(() => output.ToString().Contains("Line 3")));
-                Assert.Contains("count = 5;", output.ToString());
-                Assert.Contains("name = null;", output.ToString());
-                Assert.DoesNotContain("name is", output.ToString());
-                enter.Give();
-                Assert.True(run.Join(20000));
-                Assert.Contains("name is Team", output.ToString());
-            }
-            finally
-            {
-                Console.SetOut(oldOut);
-                Console.SetIn(oldIn);
+                Assert.DoesNotContain("Line 3", run.Output.ToString());
+                run.Enter.Give();
+                Assert.True(Wait(() => run.Output.ToString().Contains("Line 3")));
+                Assert.Contains("count = 5;", run.Output.ToString());
+                Assert.Contains("name = null;", run.Output.ToString());
+                Assert.DoesNotContain("name is", run.Output.ToString());
+                run.Enter.Give();
+                Assert.True(run.Thread.Join(20000));
+                Assert.Contains("name is Team", run.Output.ToString());
             }
         }
 

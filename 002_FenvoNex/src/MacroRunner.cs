@@ -90,6 +90,18 @@ namespace FenvoNex
 		}
 
 		/// <summary>
+		/// Stops the running script, if any.
+		/// </summary>
+		public void stopScript()
+		{
+			if (aScriptInstance != null)
+			{
+				aScriptInstance.StopScript();
+				aScriptInstance = null;
+			}
+		}
+
+		/// <summary>
 		/// Compiles the script's C#, its ## lines made plain calls on browser, and prints the
 		/// errors with their script lines. Returns true when there are none.
 		/// </summary>

@@ -63,9 +63,18 @@ namespace FenvoNex
 			browserTabs.TabPages.Add(aPage);
 		}
 
+		/// <summary>
+		/// A closed window stops the script and ignores the calls that still reach it.
+		/// </summary>
 		private void onClosed(object sender, FormClosedEventArgs e)
 		{
 			isClosed = true;
+			MacroRunner.Create().stopScript();
+		}
+
+		private bool isGone
+		{
+			get { return isClosed || IsDisposed; }
 		}
 
 		/// <summary>
@@ -73,7 +82,7 @@ namespace FenvoNex
 		/// </summary>
 		private void onWindow(MethodInvoker action)
 		{
-			if (isClosed || IsDisposed)
+			if (isGone)
 			{
 				return;
 			}
@@ -140,7 +149,7 @@ namespace FenvoNex
 		#region IScriptCompiler
 		public void setCompileProgress(int rate)
 		{
-			if (!isClosed) Console.WriteLine("Compiling: " + rate + "%");
+			if (!isGone) Console.WriteLine("Compiling: " + rate + "%");
 		}
 		#endregion
 
@@ -151,7 +160,7 @@ namespace FenvoNex
 		/// </summary>
 		public void setScriptLine(int linePos)
 		{
-			if (isClosed) return;
+			if (isGone) return;
 			Console.WriteLine("Line " + (linePos + 1));
 			UIControler.Create().arrangeVariables();
 			ArrayList names = new ArrayList(UIControler.Create().getVariableDescriptions().Keys);
@@ -174,12 +183,12 @@ namespace FenvoNex
 
 		public void setScriptLineError(int linePos, string strException)
 		{
-			if (!isClosed) Console.WriteLine("Error in line " + (linePos + 1) + ": " + strException);
+			if (!isGone) Console.WriteLine("Error in line " + (linePos + 1) + ": " + strException);
 		}
 
 		public void setBrowserPostedData(string strNewData)
 		{
-			if (!isClosed) Console.WriteLine("Posted data: " + strNewData);
+			if (!isGone) Console.WriteLine("Posted data: " + strNewData);
 		}
 		#endregion
 
@@ -246,7 +255,7 @@ namespace FenvoNex
 		/// </summary>
 		public void addPopUp(DWebBrowserEvents2_NewWindow2Event e)
 		{
-			if (isClosed) return;
+			if (isGone) return;
 			popUpsReceived++;
 			e.ppDisp = axWebBrowser2.Application;
 		}

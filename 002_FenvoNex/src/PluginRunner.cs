@@ -33,7 +33,7 @@ namespace FenvoNex
         }
         /// <summary>
         /// Looks up the plugin under "SPBrowser." plus the function name. An unregistered name
-        /// gives a null plugin, so the call on the next line throws instead of returning null.
+        /// finds no plugin, so the lookup throws instead of returning null.
         /// </summary>
         public object executeSPBrowserFunction(string strFunctionName, ref AxWebBrowser axWebBrowser1, params object[] allparameters)
         {

@@ -18,9 +18,9 @@ namespace FenvoNex
 		{
 			MacroRunner aRunner = MacroRunner.Create();
 			aRunner.loadPlugins();
+			MainForm aForm = new MainForm();
 			try
 			{
-				MainForm aForm = new MainForm();
 				if (args.Length == 2 && args[0] == "-check")
 				{
 					return aRunner.checkScript(args[1]) ? 0 : 1;
@@ -57,6 +57,7 @@ namespace FenvoNex
 			}
 			finally
 			{
+				aForm.Dispose();
 				Plugins.ClosePlugins();
 			}
 		}
