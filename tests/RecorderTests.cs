@@ -27,7 +27,7 @@ namespace FenvoNex.Tests
                 }));
                 HTMLDocument document = (HTMLDocument)window.axWebBrowser1.Document;
                 ((IHTMLElement)document.getElementsByTagName("input").item(1, 1)).click();
-                Thread.Sleep(1000);
+                Thread.Sleep(1500);
                 ((IHTMLElement)document.getElementsByTagName("input").item(0, 0)).click();
                 record.Enter.Give();
                 Assert.True(record.Thread.Join(20000));
