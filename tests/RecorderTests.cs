@@ -33,15 +33,17 @@ namespace FenvoNex.Tests
                 Assert.True(record.Thread.Join(20000));
                 recorded = record.Output.ToString();
             }
+            // The objects are numbered on from the recorder's earlier scripts in this process.
             string[] script = recorded.Replace(" \n", "\n").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            int first = int.Parse(System.Text.RegularExpressions.Regex.Match(recorded, "BOobject(\\d+)").Groups[1].Value), second = first + 1;
             Assert.Equal(new[] {
                 "## browser.goToURL(\"" + page + "\");",
-                "## BOobject1 = browser.getBrowserObjectFromTagCond(\"INPUT\",@\"name=\"\"milk\"\",type=\"\"checkbox\"\"\");",
-                "## bool1 = BOobject1.doClick();",
-                "## BOobject2 = browser.getBrowserObjectFromTagCond(\"INPUT\",@\"name=\"\"tea\"\",type=\"\"checkbox\"\"\");",
-                "## bool2 = BOobject2.doClick();" }, Array.ConvertAll(script, line => line.Trim()));
+                "## BOobject" + first + " = browser.getBrowserObjectFromTagCond(\"INPUT\",@\"name=\"\"milk\"\",type=\"\"checkbox\"\"\");",
+                "## bool" + first + " = BOobject" + first + ".doClick();",
+                "## BOobject" + second + " = browser.getBrowserObjectFromTagCond(\"INPUT\",@\"name=\"\"tea\"\",type=\"\"checkbox\"\"\");",
+                "## bool" + second + " = BOobject" + second + ".doClick();" }, Array.ConvertAll(script, line => line.Trim()));
 
-            string replay = Start.Script(dir, recorded + "\nConsole.WriteLine(\"replayed \" + BOobject1.getHTML() + BOobject2.getHTML());");
+            string replay = Start.Script(dir, recorded + "\nConsole.WriteLine(\"replayed \" + BOobject" + first + ".getHTML() + BOobject" + second + ".getHTML());");
             Assert.Contains("replayed <input type=\"checkbox\" name=\"milk\" checked=\"checked\"><input type=\"checkbox\" name=\"tea\" checked=\"checked\">", replay);
         }
 
