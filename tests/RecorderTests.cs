@@ -12,7 +12,7 @@ namespace FenvoNex.Tests
         [Fact]
         public void RecordedClicksBecomeAScriptThatFindsTheSameElements()
         {
-            string dir = Start.Folder("form.html", "<html><body><form>"
+            string dir = Start.Folder("form.html", "<html><head><title>Drinks</title></head><body><form>"
                 + "<input type=\"checkbox\" name=\"tea\"> Tea <input type=\"checkbox\" name=\"milk\"> Milk"
                 + "</form></body></html>");
             string page = Path.Combine(dir, "form.html");
@@ -23,7 +23,7 @@ namespace FenvoNex.Tests
                 Assert.True(StartTests.Wait(() =>
                 {
                     window = Application.OpenForms.Count > 0 ? Application.OpenForms[0] as MainForm : null;
-                    return window != null && window.axWebBrowser1.Document != null;
+                    return window != null && window.Text == "FenvoNex - Drinks";
                 }));
                 HTMLDocument document = (HTMLDocument)window.axWebBrowser1.Document;
                 ((IHTMLElement)document.getElementsByTagName("input").item(1, 1)).click();

@@ -82,9 +82,8 @@ namespace FenvoNex.Tests
                 Thread.Sleep(1500);
                 Assert.DoesNotContain("Line 3", run.Output.ToString());
                 run.Enter.Give();
-                Assert.True(Wait(() => run.Output.ToString().Contains("Line 3")));
-                Assert.Contains("count = 5;", run.Output.ToString());
-                Assert.Contains("name = null;", run.Output.ToString());
+                Assert.True(Wait(() => run.Output.ToString().Contains("name = null;")));
+                Assert.Contains("Line 3\n    count = 5;\n    name = null;\n", run.Output.ToString());
                 Assert.DoesNotContain("name is", run.Output.ToString());
                 run.Enter.Give();
                 Assert.True(run.Thread.Join(20000));
