@@ -91,8 +91,11 @@ namespace FenvoNex.Tests
                 "## after = browser.getBOFromTagCondIdx(\"p\", \"class=x\", alpha.getSourceIndex());",
                 "## similar = browser.getNextSimilarObject(alpha);",
                 "## none = browser.getBrowserObjectFromTagCond(\"p\", \"class=z\");",
+                "## browser.findFromText(\"p\", \"Ome\");",
+                "Console.WriteLine(\"unassigned \" + browserObject.getText());",
                 "Console.WriteLine(\"found \" + String.Join(\"|\", new object[] { beta.getText(), byIndex.getText(), begin.getText(), third.getText(), cond.getText(),"
                     + " contains.getText(), inner.getAttributeValue(\"id\"), noClass.getText(), after.getText(), similar.getText(), none == null }));");
+            Assert.Contains("unassigned Omega\n", output);
             Assert.Contains("found Beta gamma|Beta gamma|Delta|Delta|Delta|Beta gamma|list|Omega|Delta|Omega|True\n", output);
         }
 
