@@ -92,10 +92,8 @@ namespace FenvoNex.Tests
         [Fact]
         public void VariablesAreDescribedByValueNullOrHtml()
         {
-            AxWebBrowser browser = new AxWebBrowser();
             string dir = Start.Folder("page.html", "<html><body><p id=\"a\">Ann</p></body></html>");
-            object url = Path.Combine(dir, "page.html"), none = null;
-            browser.Navigate2(ref url, ref none, ref none, ref none, ref none);
+            AxWebBrowser browser = Start.Open(Path.Combine(dir, "page.html"));
             IHTMLElement paragraph = (IHTMLElement)((HTMLDocument)browser.Document).getElementsByTagName("p").item(0, 0);
             Hashtable variables = new Hashtable();
             variables.Add("x", 5);

@@ -34,10 +34,26 @@ namespace FenvoNex.Tests
         /// </summary>
         public static string Script(string dir, params string[] lines)
         {
+            int exitCode;
+            return Script(out exitCode, dir, lines);
+        }
+
+        public static string Script(out int exitCode, string dir, params string[] lines)
+        {
             string file = Path.Combine(dir, "script.txt");
             File.WriteAllLines(file, lines);
-            int exitCode;
             return Run(out exitCode, file);
+        }
+
+        /// <summary>
+        /// A browser control showing page.
+        /// </summary>
+        public static AxSHDocVw.AxWebBrowser Open(string page)
+        {
+            AxSHDocVw.AxWebBrowser browser = new AxSHDocVw.AxWebBrowser();
+            object url = page, none = null;
+            browser.Navigate2(ref url, ref none, ref none, ref none, ref none);
+            return browser;
         }
 
         /// <summary>

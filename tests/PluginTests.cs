@@ -72,9 +72,7 @@ namespace FenvoNex.Tests
             Plugins.FindPlugins();
             try
             {
-                AxWebBrowser browser = new AxWebBrowser();
-                object url = Path.Combine(dir, "page.html"), none = null;
-                browser.Navigate2(ref url, ref none, ref none, ref none, ref none);
+                AxWebBrowser browser = Start.Open(Path.Combine(dir, "page.html"));
                 object phones = new PluginRunner().executeSPBrowserFunction("getPhoneNumbers", ref browser);
                 Assert.Equal(new[] { "(555) 123-4567", "(555) 765-4321" }, phones);
             }

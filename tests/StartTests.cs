@@ -26,12 +26,11 @@ namespace FenvoNex.Tests
         {
             string dir = Page();
             int exitCode;
-            File.WriteAllLines(Path.Combine(dir, "s.txt"), new[] {
+            string output = Start.Script(out exitCode, dir,
                 GoTo(dir),
                 "## name = browser.getCurrentPageName();",
                 "## bob = browser.findFromText(\"p\", \"Bo\");",
-                "Console.WriteLine(\"Page \" + name + \" has \" + bob.getText());" });
-            string output = Start.Run(out exitCode, Path.Combine(dir, "s.txt"));
+                "Console.WriteLine(\"Page \" + name + \" has \" + bob.getText());");
             Assert.Contains("Page Team has Bob", output);
             Assert.Equal(0, exitCode);
         }
@@ -49,8 +48,7 @@ namespace FenvoNex.Tests
         {
             string dir = Page();
             int exitCode;
-            File.WriteAllLines(Path.Combine(dir, "s.txt"), new[] { GoTo(dir), "", "## browser.goToURL(unknownName);" });
-            string output = Start.Run(out exitCode, Path.Combine(dir, "s.txt"));
+            string output = Start.Script(out exitCode, dir, GoTo(dir), "", "## browser.goToURL(unknownName);");
             Assert.Contains("unknownName' does not exist in the current context in line 3", output);
             Assert.Equal(1, exitCode);
         }

@@ -111,9 +111,10 @@ namespace FenvoNex
 			string strSource = new strAutomateSource().getPrecompilSource(SourceHandler.prepareSourceFirstPassCompilation(scriptLines));
 			string strErrors = "";
 			ScriptCreator.Create().compileScriptFirstPass(strSource, ref strErrors);
-			Console.Write(UIControler.Create().getMacroErrs());
+			string strMacroErrors = UIControler.Create().getMacroErrs();
+			Console.Write(strMacroErrors);
 			Console.Write(strErrors);
-			return UIControler.Create().getMacroErrs() == "" && strErrors == "";
+			return strMacroErrors == "" && strErrors == "";
 		}
 
 		/// <summary>
