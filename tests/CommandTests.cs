@@ -181,14 +181,16 @@ namespace FenvoNex.Tests
                 "## empty = none.moveNext();",
                 "## again = browser.getCollectionFromTag(\"a\");",
                 "again.moveNext();",
+                "## text = again.getText();",
                 "again.doClick();",
-                "## away = browser.getCurrentPageName();",
+                "## page = browser.getCurrentPageName();",
+                "Console.WriteLine(\"away \" + page + \" \" + text);",
                 "## moved = again.moveNext();",
-                "## backOn = browser.getCurrentPageName();",
-                "## second = again.getText();",
-                "Console.WriteLine(\"after \" + String.Join(\"|\", new object[] { past, empty, away, moved, backOn, second }));");
+                "## page = browser.getCurrentPageName();",
+                "## text = again.getText();",
+                "Console.WriteLine(\"after \" + String.Join(\"|\", new object[] { past, empty, moved, page, text }));");
             Assert.Contains("link First one.html\nlink Second two.html\nlink Third one.html\nx P1\nx P3\n", output);
-            Assert.Contains("after False|False|One|True|List|Second\n", output);
+            Assert.Contains("away One First\nafter False|False|True|List|Second\n", output);
         }
 
         [Fact]

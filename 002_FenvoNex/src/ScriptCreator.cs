@@ -148,8 +148,8 @@ namespace FenvoNex
                 switch (arrayCommand[i,0])
                 {
                     case "OA=BROWSER.F()" :
-                        // A variable already declared is not declared again, and its line is not
-                        // queued either.
+                        // A variable already declared is not declared again, but its line is
+                        // still queued with its number.
                         if (!declaredVars.Contains(arrayCommand[i,1]))
                         {
                             string strRtnType;
@@ -193,6 +193,11 @@ namespace FenvoNex
                                 UIControler.Create().setMacroErrors(strErrorLine);
                             }
                        
+                        }
+                        else
+                        {
+                            ScriptWithoutVariables.Enqueue(arrayCommand[i,5]);
+                            scriptToLineNB.Enqueue(commandIndex);
                         }
                         break;
 
@@ -288,6 +293,11 @@ namespace FenvoNex
                                     scriptToLineNB.Enqueue(commandIndex);
                                 }
                             }
+                        }
+                        else
+                        {
+                            ScriptWithoutVariables.Enqueue(arrayCommand[i,5]);
+                            scriptToLineNB.Enqueue(commandIndex);
                         }
                         break;
                     default :
