@@ -152,7 +152,9 @@ namespace FenvoNex.Tests
                 creator.Clear();
                 ScriptCompiler.Create().Clear();
                 string errors = "";
-                creator.setVariables(new Queue(new[] { "## name = browser.getCurrentPageName();", "Console.WriteLine(name);" }), ref errors);
+                string[] script = { "int count = 5;", "## browser.goToURL(\"page.html\");", "Console.WriteLine(count);" };
+                creator.setVariables(new Queue(script), ref errors);
+                creator.setVariables(new Queue(script), ref errors);
                 creator.compileMacros();
                 creator.createAutomateDLL("Library", ref errors);
                 Assert.Equal("", errors);
@@ -171,7 +173,7 @@ namespace FenvoNex.Tests
             recorder.Clear();
             recorder.addGoToURL("page.html");
             recorder.addBO("browser.findFromText(\"p\", \"a\");");
-            recorder.addSetValue("text");
+            recorder.addSetValue("say \"hi\" \\o/");
             recorder.addRandomValue();
             recorder.addDoClick();
             recorder.addChangeBrowser(2);
@@ -187,7 +189,7 @@ namespace FenvoNex.Tests
             Assert.StartsWith("## browser.goToURL(\"page.html\");", lines[0]);
             Assert.Matches("^## BOobject(\\d+) = browser.findFromText\\(\"p\", \"a\"\\); \n$", lines[1]);
             string index = System.Text.RegularExpressions.Regex.Match(lines[1], "BOobject(\\d+)").Groups[1].Value;
-            Assert.Equal("## bool" + index + " = BOobject" + index + ".setValue(\"text\"); \n", lines[2]);
+            Assert.Equal("## bool" + index + " = BOobject" + index + ".setValue(\"say \\\"hi\\\" \\\\o/\"); \n", lines[2]);
             Assert.Equal("## bool" + index + " = BOobject" + index + ".setRandomValue(); \n", lines[3]);
             Assert.Equal("## bool" + index + " = BOobject" + index + ".doClick(); \n", lines[4]);
             Assert.Equal("## browser.changeCurrentBrowser(2); \n", lines[5]);

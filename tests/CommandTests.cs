@@ -68,8 +68,7 @@ namespace FenvoNex.Tests
             Assert.Contains("html[" + body + "] text[OneTwo & three] clean[<p title=\"a>b\">One</p><p>Two &amp; three</p>] TrueTrueTrueTrue", output);
             Assert.Equal(body + body, File.ReadAllText(Path.Combine(dir, "saved.html")));
             Assert.Equal("OneTwo & three", File.ReadAllText(Path.Combine(dir, "saved.txt")));
-            string url = new Uri(Path.Combine(dir, "frames.html")).AbsoluteUri;
-            Assert.Contains("frames " + url + "left.html|" + url + "right.html\n", output);
+            Assert.Contains("frames " + new Uri(Path.Combine(dir, "left.html")).AbsoluteUri + "|" + new Uri(Path.Combine(dir, "right.html")).AbsoluteUri + "\n", output);
         }
 
         [Fact]
@@ -169,7 +168,8 @@ namespace FenvoNex.Tests
             string dir = Start.Folder("list.html", "<html><head><title>List</title></head><body><a href=\"one.html\">First</a><a href=\"two.html\">Second</a>"
                 + "<a href=\"one.html\">Third</a><p class=\"x\">P1</p><p class=\"y\">P2</p><p class=\"x\">P3</p></body></html>",
                 "one.html", "<html><head><title>One</title></head><body>1</body></html>",
-                "two.html", "<html><head><title>Two</title></head><body>2</body></html>");
+                "two.html", "<html><head><title>Two</title></head><body>2</body></html>",
+                "empty.html", "<html><head><title>Empty</title></head><body></body></html>");
             string output = Start.Script(dir,
                 "## browser.goToURL(" + Q(Path.Combine(dir, "list.html")) + ");",
                 "## links = browser.getCollectionFromTag(\"a\");",
@@ -188,9 +188,22 @@ namespace FenvoNex.Tests
                 "## moved = again.moveNext();",
                 "## page = browser.getCurrentPageName();",
                 "## text = again.getText();",
-                "Console.WriteLine(\"after \" + String.Join(\"|\", new object[] { past, empty, moved, page, text }));");
+                "Console.WriteLine(\"after \" + String.Join(\"|\", new object[] { past, empty, moved, page, text }));",
+                "System.IO.File.WriteAllText(" + Q(Path.Combine(dir, "list.html")) + ", \"<html><body><a href=\\\"one.html\\\">Only</a></body></html>\");",
+                "## browser.goToURL(" + Q(Path.Combine(dir, "one.html")) + ");",
+                "## shrunk = again.moveNext();",
+                "## browser.goToURL(" + Q(Path.Combine(dir, "empty.html")) + ");",
+                "## titles = browser.getCollectionFromTag(\"title\");",
+                "## onEmpty = titles.moveNext();",
+                "## browser.changeCurrentBrowser(2);",
+                "## browser.goToURL(" + Q(Path.Combine(dir, "empty.html")) + ");",
+                "## firstTitles = browser.getCollectionFromTag(\"title\");",
+                "## onFirst = firstTitles.moveNext();",
+                "Console.WriteLine(\"ended \" + shrunk + onEmpty + onFirst);");
             Assert.Contains("link First one.html\nlink Second two.html\nlink Third one.html\nx P1\nx P3\n", output);
             Assert.Contains("away One First\nafter False|False|True|List|Second\n", output);
+            Assert.Contains("ended FalseFalseFalse\n", output);
+            Assert.DoesNotContain("Error in line", output);
         }
 
         [Fact]
@@ -212,7 +225,7 @@ namespace FenvoNex.Tests
                     "Console.WriteLine(\"form \" + filled + \" \" + whoText + \" \" + sent + \" \" + page);");
                 Assert.Matches("form True [B-Z]{8} True Done\n", output);
                 string who = output.Substring(output.IndexOf("form True ") + 10, 8);
-                Assert.Contains("Posted data: ---------------------------------------------- \n\nwho=" + who + "\ns=a\ngo=Send\n", output);
+                Assert.Matches(System.Text.RegularExpressions.Regex.Escape("Posted data: ---------------------------------------------- \n\nwho=" + who + "\ns=") + "[ab]\ngo=Send\n", output);
             }
         }
 

@@ -75,6 +75,7 @@ namespace FenvoNex.Tests
                 AxWebBrowser browser = Start.Open(Path.Combine(dir, "page.html"));
                 object phones = new PluginRunner().executeSPBrowserFunction("getPhoneNumbers", ref browser);
                 Assert.Equal(new[] { "(555) 123-4567", "(555) 765-4321" }, phones);
+                Assert.Null(new PluginRunner().executeSPBrowserFunction("noSuchFunction", ref browser));
             }
             finally
             {

@@ -28,10 +28,16 @@ namespace FenvoNex.Tests
             int exitCode;
             string output = Start.Script(out exitCode, dir,
                 GoTo(dir),
+                "int points = 1;",
+                "if (points > 0) {",
+                "    points = points + 1;",
+                "}",
+                "            ",
+                "##          ",
                 "## name = browser.getCurrentPageName();",
                 "## bob = browser.findFromText(\"p\", \"Bo\");",
-                "Console.WriteLine(\"Page \" + name + \" has \" + bob.getText());");
-            Assert.Contains("Page Team has Bob", output);
+                "Console.WriteLine(\"Page \" + name + \" has \" + bob.getText() + \" and \" + points);");
+            Assert.Contains("Page Team has Bob and 2", output);
             Assert.Equal(0, exitCode);
         }
 
@@ -51,6 +57,7 @@ namespace FenvoNex.Tests
             string output = Start.Script(out exitCode, dir, GoTo(dir), "", "## browser.goToURL(unknownName);");
             Assert.Contains("unknownName' does not exist in the current context in line 3", output);
             Assert.Equal(1, exitCode);
+            Assert.False(new ScriptInstance(null).dispose());
         }
 
         [Fact]
@@ -114,6 +121,12 @@ namespace FenvoNex.Tests
             Assert.Equal(0, exitCode);
             // Where the program writes it: the test host's base folder may lack its final slash.
             string exe = AppDomain.CurrentDomain.BaseDirectory + "BuiltScript.exe";
+            File.Delete(AppDomain.CurrentDomain.BaseDirectory + "Other.exe");
+            ScriptCreator.Create().createAutomateExe(new strAutomateSource().getReadySource(), "folder\\sub\\Other");
+            Assert.True(File.Exists(AppDomain.CurrentDomain.BaseDirectory + "Other.exe"));
+            File.WriteAllLines(Path.Combine(dir, "bad.txt"), new[] { GoTo(dir), "int n = unknownName;" });
+            Assert.Contains("Error Description: The name `unknownName' does not exist", Start.Run(out exitCode, "-build", "BadScript", Path.Combine(dir, "bad.txt")));
+            Assert.Equal(1, exitCode);
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\"");
             info.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(typeof(Program).Assembly.Location);
             info.UseShellExecute = false;

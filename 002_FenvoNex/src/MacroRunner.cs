@@ -61,7 +61,6 @@ namespace FenvoNex
 			string[] scriptLines = File.ReadAllLines(strScriptFile, stringCommands.GetFileEncoding(strScriptFile));
 			ScriptCreator aCreator = ScriptCreator.Create();
 			aCreator.Clear();
-			aCreator.getScriptLinesNumbers().Clear();
 			ScriptCompiler.Create().Clear();
 			UIControler.Create().Clear();
 			string strErrors = "";
@@ -128,6 +127,7 @@ namespace FenvoNex
 			ScriptCreator.Create().compileMacros();
 			ScriptCreator.Create().createAutomateExe(new strAutomateSource().getReadySource(), strExeName);
 			Console.Write(UIControler.Create().getMacroErrs());
+			Console.Write(UIControler.Create().getScriptErrs());
 			return File.Exists(strExePath);
 		}
 	}

@@ -51,15 +51,16 @@ namespace FenvoNex
         public static extern int GetWindowText( IntPtr hWnd, out STRINGBUFFER ClassName, int nMaxCount );
 
         /// <summary>
-        /// Pack = 1 lays the fields out with no padding between them. This struct is the element
-        /// type handed to SendInput.
+        /// Pack = 1 lays the fields out with no padding between them: the keyboard form of the
+        /// 32-bit INPUT, whose 28 bytes are those of its largest form, the mouse input. This struct
+        /// is the element type handed to SendInput.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        [StructLayout(LayoutKind.Sequential, Pack = 1, Size = 28)]
         public struct Input 
         {
             public uint	type;
-            public int	wVk;
-            public int	wScan;
+            public ushort	wVk;
+            public ushort	wScan;
             public uint	dwFlags;
             public uint	time;
             public uint	dwExtraInfo;
@@ -143,10 +144,10 @@ namespace FenvoNex
 			// Type 1 marks a keyboard entry. dwFlags is left at zero here, which makes this entry
 			// the key-down.
 			Outputs[0].type		= 1;  // Make the first one contains key down information		
-			Outputs[0].wVk	= VK_key;
+			Outputs[0].wVk	= (ushort)VK_key;
 
 			Outputs[1].type		= 1;  // Make the second one conatins key up information
-			Outputs[1].wVk	= VK_key;
+			Outputs[1].wVk	= (ushort)VK_key;
 
 			Outputs[1].dwFlags	= KEYEVENTF_KEYUP;
             // cbSize is taken from the marshalled size of the managed Input struct, so any field

@@ -33,14 +33,16 @@ namespace FenvoNex
         }
         /// <summary>
         /// Looks up the plugin under "SPBrowser." plus the function name. An unregistered name
-        /// finds no plugin, so the lookup throws instead of returning null.
+        /// finds no plugin and gives null.
         /// </summary>
         public object executeSPBrowserFunction(string strFunctionName, ref AxWebBrowser axWebBrowser1, params object[] allparameters)
         {
             String strTransFunctionName = "SPBrowser."+strFunctionName;
             bool bFound = false;
             object returnFunc = null;
-            IPlugin pluginF = Global.Plugins.AvailablePlugins.Find((string)Global.Plugins.HashPluginType[strTransFunctionName]).Instance;
+            Plugin.Types.AvailablePlugin aPlugin = Global.Plugins.AvailablePlugins.Find((string)Global.Plugins.HashPluginType[strTransFunctionName]);
+            if (aPlugin == null) return null;
+            IPlugin pluginF = aPlugin.Instance;
             // The browser must be bound to the plugin before any of its functions run, because the
             // functions act on that browser.
             pluginF.defineBrowser(ref axWebBrowser1);
@@ -79,7 +81,9 @@ namespace FenvoNex
             String strTransFunctionName = "SPBrowserObject." + strFunctionName;
             bool bFound = false;
             object returnFunc = null;
-            IPlugin pluginF = Global.Plugins.AvailablePlugins.Find((string)Global.Plugins.HashPluginType[strTransFunctionName]).Instance;
+            Plugin.Types.AvailablePlugin aPlugin = Global.Plugins.AvailablePlugins.Find((string)Global.Plugins.HashPluginType[strTransFunctionName]);
+            if (aPlugin == null) return null;
+            IPlugin pluginF = aPlugin.Instance;
             pluginF.defineBrowser(ref axWebBrowser1);
             foreach (ISPBrowserObjectFunction funcF in pluginF.theSPBrowserObjectFunctions)
             {
@@ -115,7 +119,9 @@ namespace FenvoNex
             String strTransFunctionName = "SPBrowser." + strFunctionName;
             bool bFound = false;
             object returnFunc = null;
-            IPlugin pluginF = Global.Plugins.AvailablePlugins.Find((string)Global.Plugins.HashPluginType[strTransFunctionName]).Instance;
+            Plugin.Types.AvailablePlugin aPlugin = Global.Plugins.AvailablePlugins.Find((string)Global.Plugins.HashPluginType[strTransFunctionName]);
+            if (aPlugin == null) return null;
+            IPlugin pluginF = aPlugin.Instance;
             pluginF.defineBrowser(ref axWebBrowser1);
             foreach (ISPBrowserCollectionFunction funcF in pluginF.theSPBrowserCollectionFunctions)
             {

@@ -263,7 +263,7 @@ namespace FenvoNex
                     String srcFrame = mshtmlFrame.src;
                     mshtmlDocument2 = (mshtml.IHTMLDocument2)mshtmlFrame.document;
                     String domain = mshtmlDocument2.url;
-                    frameCollection.Enqueue(domain + srcFrame);
+                    frameCollection.Enqueue(new Uri(new Uri(domain), srcFrame).AbsoluteUri);
                 }
             }
 
@@ -329,12 +329,17 @@ namespace FenvoNex
 
            
             g2.ReleaseHdc(dc2);
-            MyImage.Save(strImagePath, System.Drawing.Imaging.ImageFormat.Jpeg);
-
-
-
-
-            ReleaseDC(new IntPtr(0), dc1);
+            try
+            {
+                MyImage.Save(strImagePath, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
+            finally
+            {
+                g2.Dispose();
+                MyImage.Dispose();
+                g1.Dispose();
+                ReleaseDC(new IntPtr(0), dc1);
+            }
 
             return true;
         }
@@ -398,9 +403,7 @@ namespace FenvoNex
             }
 
             Graphics g1 = Graphics.FromHdc(dc1);
-            // The bitmap is sized to the whole primary screen, but only width by height pixels are
-            // copied into its top-left corner. The rest of the saved image stays blank.
-            Image MyImage = new Bitmap(desktop.Width, desktop.Height, g1);
+            Image MyImage = new Bitmap(width, height, g1);
             Graphics g2 = Graphics.FromImage(MyImage);
             IntPtr dc2 = g2.GetHdc();
 
@@ -412,12 +415,17 @@ namespace FenvoNex
 
 
             g2.ReleaseHdc(dc2);
-            MyImage.Save(strImagePath, System.Drawing.Imaging.ImageFormat.Jpeg);
-
-
-
-
-            ReleaseDC(new IntPtr(0), dc1);
+            try
+            {
+                MyImage.Save(strImagePath, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
+            finally
+            {
+                g2.Dispose();
+                MyImage.Dispose();
+                g1.Dispose();
+                ReleaseDC(new IntPtr(0), dc1);
+            }
 
             return true;
         }
@@ -638,12 +646,18 @@ namespace FenvoNex
                             // Attente une demi seconde
                             System.Threading.Thread.SpinWait(30000000);
                         }
-                        // The thread runs at Highest priority during the plugin call and is then
-                        // set to Lowest, not back to its earlier priority. If doFunction throws,
-                        // the priority stays at Highest.
+                        // The thread runs at Highest priority during the plugin call and then goes
+                        // back to its earlier priority, even if doFunction throws.
+                        System.Threading.ThreadPriority earlierPriority = System.Threading.Thread.CurrentThread.Priority;
                         System.Threading.Thread.CurrentThread.Priority = System.Threading.ThreadPriority.Highest;
-                        retour = spf.doFunction(allparameters);
-                        System.Threading.Thread.CurrentThread.Priority = System.Threading.ThreadPriority.Lowest;
+                        try
+                        {
+                            retour = spf.doFunction(allparameters);
+                        }
+                        finally
+                        {
+                            System.Threading.Thread.CurrentThread.Priority = earlierPriority;
+                        }
                     }
                     catch (Exception)
                     {
@@ -797,10 +811,10 @@ namespace FenvoNex
             try
             {
                 UIControler.Create().setBrowserDocumentComplete(false);
-                // The value 2 is passed as the target frame argument to Navigate2. The
-                // document-complete flag is cleared first so that isBusyPrivate reports busy until
-                // NavigComplete sets it again.
-                Object targetFrame = (object)2;
+                // No flags are passed to Navigate2, so the page joins the history and Back returns
+                // from it. The document-complete flag is cleared first so that isBusyPrivate
+                // reports busy until NavigComplete sets it again.
+                Object targetFrame = (object)0;
                 Object targetURL = strURL.Trim();
                
                 object postData = null;
@@ -1438,12 +1452,11 @@ namespace FenvoNex
 
                 try
                 {
-                    // downloadFile catches its own errors and returns false. This catch therefore
-                    // only sees failures from the checks and string work around it, and a failed
-                    // download does not clear noError.
+                    // downloadFile catches its own errors and returns false, which clears noError.
+                    // This catch sees failures from the checks and string work around it.
                     if (isPlainFileName(strFileName))
                     {
-                        this.downloadFile(strElementImagePath, strPathToSave + "\\" + strFileName);
+                        if (!this.downloadFile(strElementImagePath, strPathToSave + "\\" + strFileName)) noError = false;
                     }
                 }
                 catch (Exception)
@@ -1511,7 +1524,7 @@ namespace FenvoNex
                         // URL from moving the write outside strPathToSave.
                         if (isPlainFileName(strFileName))
                         {
-                            downloadFile(strFullName, strPathToSave + "\\" + strFileName);
+                            if (!downloadFile(strFullName, strPathToSave + "\\" + strFileName)) noError = false;
                         }
                     }
                     catch (Exception)

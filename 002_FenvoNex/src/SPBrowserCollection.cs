@@ -65,8 +65,7 @@ namespace FenvoNex
 		/// <summary>
 		/// This only refetches when strExtractMethod names one of the two known extractors; for any
 		/// other value theBrowserObjects stays as it was. The new array can differ in length from
-		/// the old one, but currentPosition is kept, so the index used next in moveNext assumes the
-		/// page produced the same elements.
+		/// the old one, but currentPosition is kept, so moveNext checks it again before stepping.
 		/// </summary>
 		private void reloadCollection()
 		{
@@ -102,7 +101,7 @@ namespace FenvoNex
 			bool bResult = false;
 			bool bFirstTry = true;
 			// Each pass either accepts the current page as the original or calls Back and waits.
-			// There is no retry limit, so if no page in the history matches, this loop never ends.
+			// When Back can go no further, no page in the history matched and moveNext fails.
 			while (!bResult)
 			{
 				if (localBrowser.getHTML()=="")
@@ -111,7 +110,7 @@ namespace FenvoNex
 					bResult = false;
 					bFirstTry= false;
 
-					localBrowser.Back();
+					if (!localBrowser.Back()) return false;
 						
 					while (localBrowser.isBusy())
 						{
@@ -171,7 +170,7 @@ namespace FenvoNex
 								bResult = false;
 								bFirstTry= false;
 
-								localBrowser.Back();
+								if (!localBrowser.Back()) return false;
 						
 								while (localBrowser.isBusy())
 									{
@@ -182,6 +181,9 @@ namespace FenvoNex
 					}
 				}
 			}
+
+			// A page reloaded after Back may hold fewer elements than before.
+			if (currentPosition > theBrowserObjects.Length - 2) return false;
 
 			// The first successful call lands on index 0.
 			currentPosition++;

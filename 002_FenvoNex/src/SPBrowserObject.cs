@@ -269,9 +269,9 @@ namespace FenvoNex {
 						sCmdRecord += ",@\""; // if first first
 					}
 					conds = conds + mainAttributes[i] + "=" + oVal.ToString() + ",";
-					// Quotes are doubled because the condition text goes inside a C# verbatim
-					// string in the generated command.
-					sCmdRecord += mainAttributes[i] + "=\"\"" + oVal.ToString() + "\"\",";
+					// Quotes are doubled, the value's own too, because the condition text goes
+					// inside a C# verbatim string in the generated command.
+					sCmdRecord += mainAttributes[i] + "=\"\"" + oVal.ToString().Replace("\"", "\"\"") + "\"\",";
 					first = false;
 				}
 			}
@@ -327,7 +327,7 @@ namespace FenvoNex {
 				sCmdRecord = "browser.getBrowserObjectFromTagCond(\"" + tagName;
 				args[0] = tagName;
 
-				sCmdRecord += "\",@\"_text=\"\"" + theText.ToString() + "\"\"\");   ";
+				sCmdRecord += "\",@\"_text=\"\"" + theText.ToString().Replace("\"", "\"\"") + "\"\"\");   ";
 				args[1] = "_text=" + theText.ToString();
 
 				if (isRefBrowser)
@@ -662,9 +662,9 @@ namespace FenvoNex {
 				int size = theOptions.length;
 
 				Random randomObj = new Random();
-				// Next(n) returns 0 to n-1, so the index falls between 0 and size-2. With 0 or 1
-				// options the index is 0.
-				int randomIndex = randomObj.Next(Math.Max(size -1, 0));
+				// Next(n) returns 0 to n-1, so any option can be chosen. With no options the index
+				// is 0.
+				int randomIndex = randomObj.Next(size);
 			
 				int i = 0;
 				foreach (HTMLOptionElementClass se2 in theOptions)
@@ -743,7 +743,7 @@ namespace FenvoNex {
 				return "";
 			}
 
-			string strAttributeValue = (string)oAttributeValue;
+			string strAttributeValue = oAttributeValue.ToString();
 			return strAttributeValue;
 		}
 

@@ -335,8 +335,7 @@ namespace FenvoNex
 
 		}
 		/// <summary>
-		/// Makes NavigComplete attach the event sink only once per recorder, even though the
-		/// browser raises it for each navigation and frame.
+		/// Set once NavigComplete has attached the event sink to a document.
 		/// </summary>
 		private bool isNavigateCompleteCalled = false;
 		private System.Timers.ElapsedEventHandler elapsedTimer;
@@ -353,19 +352,23 @@ namespace FenvoNex
 		private int cookie;
 		protected bool isClickActivated=false;
 		/// <summary>
-		/// Also leaves TimerInProgress set, so later clicks are never recorded by this instance.
+		/// Detaches the event sink and leaves TimerInProgress set, so later clicks are never
+		/// recorded by this instance.
 		/// </summary>
 		public void disactivate()
 		{
+			if (isNavigateCompleteCalled) icp.Unadvise(cookie);
+			isNavigateCompleteCalled = false;
 			localBrowser=null;
 			TimerInProgress=true;
 		}
 		public void NavigComplete(object sender, ref object urlString)
 		{
-			if (!isNavigateCompleteCalled)
+			// The sink moves to each new document; a frame's navigation leaves the page's
+			// document, and its sink, as they are.
+			if (!isNavigateCompleteCalled || doc != localBrowser.Document)
 			{
-				// Only the first document loaded gets the sink. Later documents keep no advise,
-				// and doc is refreshed by the methods that read it.
+				if (isNavigateCompleteCalled) icp.Unadvise(cookie);
 				UCOMIConnectionPointContainer icpc = (UCOMIConnectionPointContainer)localBrowser.Document;
 				
 				Guid ge = typeof(HTMLDocumentEvents2).GUID;
@@ -399,8 +402,9 @@ namespace FenvoNex
 		{
 			try
 			{
-				// Passed as the Navigate2 flags value. The URL is trimmed before use.
-				object flags = 2;
+				// No Navigate2 flags, so the page joins the history and Back returns from it. The
+				// URL is trimmed before use.
+				object flags = 0;
 				object targetFrameName = strURL.Trim();
 				object postData = null;
 

@@ -120,9 +120,11 @@ namespace FenvoNex
         //the ScriptCreator
         public bool setVariables(Queue originalScriptLines, ref string strErrors )
         {
-            // Only the executable lines are reset here; declaredVars and variablesTypes persist,
-            // so variables from earlier runs stay declared unless Clear was called.
+            // Only the executable lines and their numbers are reset here; declaredVars and
+            // variablesTypes persist, so variables from earlier runs stay declared unless Clear
+            // was called.
             ScriptWithoutVariables.Clear();
+            scriptToLineNB.Clear();
 
             string tmpNewLine;
             string strErrorLine = "";
@@ -282,8 +284,8 @@ namespace FenvoNex
                                 if(!FenvoNex.Compiler.SourceParser.isMacroCommand(arrayCommand[i,5]) && stringCommands.isCommand_VariableDeclaration(arrayCommand[i,5],out  strObjectVarType, out strObjectVarName))
                                 {
                                     tmpNewLine = tmpNewLine + "\n public " + arrayCommand[i,5].Trim() + "\n" ;
-                                    declaredVars.Enqueue(strObjectVarName);
-                                    variablesTypes.Add(strObjectVarName,strObjectVarType);
+                                    if (!declaredVars.Contains(strObjectVarName)) declaredVars.Enqueue(strObjectVarName);
+                                    variablesTypes[strObjectVarName] = strObjectVarType;
                                     bObjectDeclaration = true;
 
                                 }
@@ -309,8 +311,8 @@ namespace FenvoNex
                         if(!FenvoNex.Compiler.SourceParser.isMacroCommand(arrayCommand[i,5]) && stringCommands.isCommand_VariableDeclaration(arrayCommand[i,5],out  strVarType, out strVarName))
                         {
                             tmpNewLine = tmpNewLine + "\n public " + arrayCommand[i,5].Trim() + "\n" ;
-                            declaredVars.Enqueue(strVarName);
-                            variablesTypes.Add(strVarName,strVarType);
+                            if (!declaredVars.Contains(strVarName)) declaredVars.Enqueue(strVarName);
+                            variablesTypes[strVarName] = strVarType;
                             bDeclaration = true;
 
                         }
@@ -855,9 +857,9 @@ namespace FenvoNex
           string rootDir = AppDomain.CurrentDomain.BaseDirectory;
 
           loParameters.WarningLevel = 0;
-          // Only the part after the first backslash is kept, so "a\b" becomes "b" and the
+          // Only the part after the last backslash is kept, so "a\b\c" becomes "c" and the
           // executable is written to the application base directory.
-          int iLastSlash = strExeName.IndexOf("\\");
+          int iLastSlash = strExeName.LastIndexOf("\\");
           if(iLastSlash != -1 )
           {
               if((iLastSlash + 1) < strExeName.Length)
@@ -919,6 +921,7 @@ namespace FenvoNex
                     strCompileErrors += "\n";
                    
                 }
+                UIControler.Create().setScriptErrors(strCompileErrors);
             }
         }
         

@@ -26,6 +26,11 @@ namespace FenvoNex
 
         public bool dispose()
         {
+            if( compiledObject == null )
+            {
+                return false;
+            }
+
             try 
             {
                 Binder B = Type.DefaultBinder;

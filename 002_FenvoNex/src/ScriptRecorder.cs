@@ -166,7 +166,7 @@ namespace FenvoNex
         }
         public void addGoToURL(string strURL)
         {
-            string strLine = "## browser.goToURL(\"" + strURL + "\");   \n";
+            string strLine = "## browser.goToURL(\"" + strURL.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\");   \n";
             scriptLines.Enqueue(strLine);
         }
         public void addFillForm()
@@ -188,7 +188,7 @@ namespace FenvoNex
             // addBO. If it is called before any addBO, it refers to BOobject0.
             string strBOName = "BOobject" + BOIndex;
             string strLine;
-            strLine = "## bool" + BOIndex + " = " + strBOName + ".setValue(\"" + strInputValue + "\"); \n";
+            strLine = "## bool" + BOIndex + " = " + strBOName + ".setValue(\"" + strInputValue.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"); \n";
             scriptLines.Enqueue(strLine);
         }
         public void addRandomValue()

@@ -68,7 +68,7 @@ namespace FenvoNex
 			{
 				if ( qs[0] == '"' )
 				{
-					if ( qs[qs.Length-1] == '"')
+					if ( qs.Length>1 && qs[qs.Length-1] == '"')
 					{
 						no_quote_s = qs.Substring(1,qs.Length-2);
 					}
@@ -233,15 +233,15 @@ namespace FenvoNex
 
 			if (splitCommand.Length<2) {return false;}
 
-			// Unanchored and case-folded, so any first word containing a type name counts as a
-			// type: "interval" matches "int". The "/[/]" parts are never needed because "int"
-			// alone already matches.
-			string strFirstPattern = "(char|byte|sbyte|int|uint|short|ushort|long|";  
+			// Case-folded, and the type name must stand as a whole word in the first word:
+			// "int[]" and "System.String" match, "points" and "interval" do not. The "/[/]" parts
+			// are never needed because "int" alone already matches.
+			string strFirstPattern = "\\b(char|byte|sbyte|int|uint|short|ushort|long|";  
 			strFirstPattern+="ulong|float|double|decimal|";
 			strFirstPattern+="bool|char|string|";
 			strFirstPattern+="char/[/]|byte/[/]|sbyte/[/]|int/[/]|uint/[/]|short/[/]|ushort/[/]|long/[/]|";
 			strFirstPattern+="ulong/[/]|float/[/]|double/[/]|decimal/[/]|";
-			strFirstPattern+="bool/[/]|char/[/]|string/[/])";
+			strFirstPattern+="bool/[/]|char/[/]|string/[/])\\b";
 
 			Match firstMatch = Regex.Match(splitCommand[0],strFirstPattern);
 

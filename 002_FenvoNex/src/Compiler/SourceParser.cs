@@ -78,7 +78,7 @@ namespace FenvoNex.Compiler
 			if (input.Length < 10) macroBool = false;
 				else
 				{
-					if (stringCommands.TrimSpaces(input).Substring(0,2) != "##") macroBool = false;
+					if (!stringCommands.TrimSpaces(input).StartsWith("##")) macroBool = false;
 				}
 			return macroBool;
 		}
@@ -88,19 +88,18 @@ namespace FenvoNex.Compiler
 			if (strInput == null) return false;
 			bool boolMacroSpecific = false;
 			string strInputTrimmed = stringCommands.TrimSpaces(strInput); 
-			// The match is case-sensitive, unlike strIsInclude. The trimmed input needs at least 7
-			// characters.
-			if (strInputTrimmed.Substring(0,7).Equals("##macro")) boolMacroSpecific = true;
+			// The match is case-sensitive, unlike strIsInclude.
+			if (strInputTrimmed.StartsWith("##macro")) boolMacroSpecific = true;
 			return boolMacroSpecific;
 		}
 
 		public static string strIsInclude(string strCommand)
 		{
 			string strTrimmed = stringCommands.TrimSpaces(strCommand).ToLower(); 
-			// The prefix test ignores case and needs 14 trimmed characters. The text after the
+			// The prefix test ignores case; a shorter trimmed line is no include. The text after the
 			// first "include" keeps its case and spacing, e.g. "##macroinclude Foo" gives "using
 			// Foo".
-			string strCur = strTrimmed.Substring(0,14);
+			string strCur = strTrimmed.Substring(0, Math.Min(14, strTrimmed.Length));
 			string returnString = "";
 			if (strCur == "##macroinclude")
 			{
@@ -113,7 +112,7 @@ namespace FenvoNex.Compiler
 		public static string strIsMacroInterval(string strCommand)
 		{
 			string strTrimmed = stringCommands.TrimSpaces(strCommand).ToLower(); 
-			string strCur = strTrimmed.Substring(0,15);
+			string strCur = strTrimmed.Substring(0, Math.Min(15, strTrimmed.Length));
 			string returnString;
 			if (strCur == "##macrointerval")
 			{
@@ -241,9 +240,8 @@ namespace FenvoNex.Compiler
 			}
 			string strTrimmed = stringCommands.TrimSpaces(strCommand.ToLower());
 
-			// The trimmed line needs 10 characters. For "##browser.Close()", column 4 is "Close"
-			// and column 1 is "Close()".
-			if ( strTrimmed.Substring(0, 10) == "##browser.")
+			// For "##browser.Close()", column 4 is "Close" and column 1 is "Close()".
+			if (strTrimmed.StartsWith("##browser."))
 			{
 				returnStructure [0] = "BROWSER.F()";
 				int intPos = strCommand.ToLower().IndexOf("browser.");
