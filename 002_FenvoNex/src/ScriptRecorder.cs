@@ -144,6 +144,14 @@ namespace FenvoNex
         }
         #endregion
 
+        /// <summary>
+        /// The text as it stands inside a C# string literal, its backslashes and quotes escaped.
+        /// </summary>
+        private static string toLiteralText(string strText)
+        {
+            return strText.Replace("\\", "\\\\").Replace("\"", "\\\"");
+        }
+
         #region BROWSER SCRIPT METHODS
 
         public void addChangeBrowser(int browserNumber)
@@ -166,7 +174,7 @@ namespace FenvoNex
         }
         public void addGoToURL(string strURL)
         {
-            string strLine = "## browser.goToURL(\"" + strURL.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\");   \n";
+            string strLine = "## browser.goToURL(\"" + toLiteralText(strURL) + "\");   \n";
             scriptLines.Enqueue(strLine);
         }
         public void addFillForm()
@@ -188,7 +196,7 @@ namespace FenvoNex
             // addBO. If it is called before any addBO, it refers to BOobject0.
             string strBOName = "BOobject" + BOIndex;
             string strLine;
-            strLine = "## bool" + BOIndex + " = " + strBOName + ".setValue(\"" + strInputValue.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"); \n";
+            strLine = "## bool" + BOIndex + " = " + strBOName + ".setValue(\"" + toLiteralText(strInputValue) + "\"); \n";
             scriptLines.Enqueue(strLine);
         }
         public void addRandomValue()
