@@ -115,13 +115,13 @@ namespace FenvoNex
         private void OnBeforeNavigate(string url, int flags, string targetFrame, ref object postData, string headers, ref bool Cancel)
         {
             byte[] bytes;
-            string blah;
+            string strPostedData;
 
             // postData arrives as a byte array or as null. Each '&' starts a new line, and each
             // byte is cast straight to a char before URL decoding. Multi-byte characters are split
             // into separate chars, but percent-encoded text decodes correctly.
             bytes = (byte[])postData;
-            blah = "---------------------------------------------- \n\n";
+            strPostedData = "---------------------------------------------- \n\n";
 
             if (bytes != null)
             {
@@ -131,17 +131,17 @@ namespace FenvoNex
                     {
                         if ((char)bytes[i] == '&')
                         {
-                            blah += "\n";
+                            strPostedData += "\n";
                         }
                         else
                         {
-                            blah += (char)bytes[i];
+                            strPostedData += (char)bytes[i];
                         }
                     }
                 }
 
-                blah = System.Web.HttpUtility.UrlDecode(blah);
-                UIControler.Create().setBrowserPostedData(blah);
+                strPostedData = System.Web.HttpUtility.UrlDecode(strPostedData);
+                UIControler.Create().setBrowserPostedData(strPostedData);
             }
         }
 
@@ -684,15 +684,15 @@ namespace FenvoNex
         {
             doc = (mshtml.HTMLDocument)localBrowser.Document;
             IHTMLElementCollection allCollection = doc.all;
-            Boolean bTagToExclude;
+            Boolean bTagToFill;
 
             foreach (IHTMLElement element in allCollection)
             {
-                bTagToExclude = false;
+                bTagToFill = false;
 
 
-                // Despite its name, bTagToExclude is true for every tag outside this list. Only
-                // those elements go on to be checked and filled.
+                // bTagToFill is true for every tag outside this list. Only those elements go on
+                // to be checked and filled.
                 switch (element.tagName.ToLower())
                   {
                          case "table":
@@ -706,13 +706,13 @@ namespace FenvoNex
                              break;
 
                          default:
-                          bTagToExclude = true;
+                          bTagToFill = true;
                          break;
 
                   }
                
 
-                if (bTagToExclude)
+                if (bTagToFill)
                 {
                     SPBrowserObject currentElement = new SPBrowserObject(element);
                     if (currentElement.isEditable() || currentElement.isSelectable())
@@ -814,13 +814,13 @@ namespace FenvoNex
                 // No flags are passed to Navigate2, so the page joins the history and Back returns
                 // from it. The document-complete flag is cleared first so that isBusyPrivate
                 // reports busy until NavigComplete sets it again.
-                Object targetFrame = (object)0;
+                Object flags = 0;
                 Object targetURL = strURL.Trim();
                
                 object postData = null;
 
                 
-                localBrowser.Navigate2(ref targetURL, ref targetFrame,
+                localBrowser.Navigate2(ref targetURL, ref flags,
                     ref optional, ref postData, ref optional);
                 return true;
             }

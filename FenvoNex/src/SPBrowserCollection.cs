@@ -385,15 +385,15 @@ namespace FenvoNex
 			FenvoNex.Plugin.IPlugin tmpPlugin;
 			FenvoNex.Plugin.Types.AvailablePlugin fromHash;
 
-			string strAssemblyName="";
+			string strPluginName="";
 			try
 			{
-				strAssemblyName = (string) FenvoNex.Plugin.Global.Plugins.HashPluginType[strFullFunctionName];
+				strPluginName = (string) FenvoNex.Plugin.Global.Plugins.HashPluginType[strFullFunctionName];
 
-				if (strAssemblyName!=null)
+				if (strPluginName!=null)
 				{
 					fromHash =
-						FenvoNex.Plugin.Global.Plugins.AvailablePlugins.Find(strAssemblyName);
+						FenvoNex.Plugin.Global.Plugins.AvailablePlugins.Find(strPluginName);
 					tmpPlugin=fromHash.Instance;
 				}
 				else // The function is not available for this assembly, but who know, it could be used in a subpage, in a later release ...
@@ -408,7 +408,7 @@ namespace FenvoNex
 			// those functions operate on this same browser.
 			tmpPlugin.defineBrowser(ref this.localBrowser.localBrowser);
 
-			bool bIsNotFound = false;
+			bool bIsFound = false;
 
 			foreach (FenvoNex.Plugin.ISPBrowserCollectionFunction spbCollection in tmpPlugin.theSPBrowserCollectionFunctions)
 			{
@@ -416,16 +416,14 @@ namespace FenvoNex
 				// match, the result of the last one is returned.
 				if (spbCollection.FunctionName == strFunctionName)
 				{
-					// The name of this flag is inverted: it becomes true once a matching function
-					// is found.
-					bIsNotFound=true;
+					bIsFound=true;
 
 					spbCollection.defineObject(objCol);
 					objResult= spbCollection.doFunction(allparameters);
 				}
 			}
 
-			if (bIsNotFound)
+			if (bIsFound)
 				return objResult;
 			else
 				return null;

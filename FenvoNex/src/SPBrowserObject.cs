@@ -450,10 +450,10 @@ namespace FenvoNex {
 		[BSignature("void setRedBorder()")]
 		public void setRedBorder()
 		{
-			object ry = "5";
-			this.theBrowserObject.setAttribute("border", ry, 0);
-			ry = "red";
-			this.theBrowserObject.setAttribute("bordercolor", ry, 0);
+			object borderValue = "5";
+			this.theBrowserObject.setAttribute("border", borderValue, 0);
+			borderValue = "red";
+			this.theBrowserObject.setAttribute("bordercolor", borderValue, 0);
 		}
  		
 		private void setObjectOrange(IHTMLElement objSrc)
@@ -604,10 +604,10 @@ namespace FenvoNex {
 						}
 					
 						string theDecodedText = System.Web.HttpUtility.HtmlDecode(se2.innerText);
-						string acourseOption = stringCommands.TrimSpaces(theDecodedText);
+						string trimmedOption = stringCommands.TrimSpaces(theDecodedText);
 						string inputValue = stringCommands.TrimSpaces(strInputValue);
 
-						if ( (acourseOption).Equals(inputValue) )
+						if ( (trimmedOption).Equals(inputValue) )
 						{
 							se2.selected = true;
 							break;
@@ -824,9 +824,9 @@ namespace FenvoNex {
 			// This searches only this element's descendants, through all, not the whole document.
 			// Tag names are compared case-insensitively. position counts from 1, so a value of 0
 			// or less returns null.
-			IHTMLElementCollection atLeastOneOfObj = (IHTMLElementCollection) this.theBrowserObject.all;
+			IHTMLElementCollection allElements = (IHTMLElementCollection) this.theBrowserObject.all;
 			int pos = 0;
-			foreach (IHTMLElement aObj in atLeastOneOfObj)
+			foreach (IHTMLElement aObj in allElements)
 			{
 				string t = aObj.tagName;
 				if (aObj.tagName.ToUpper() == strTagName.ToUpper())
@@ -836,10 +836,10 @@ namespace FenvoNex {
 					{
 						// The found element is outlined in red as a visible marker, which changes
 						// the page.
-						object ry = "5";
-						aObj.setAttribute("border", ry, 0);
-						ry = "red";
-						aObj.setAttribute("bordercolor", ry, 0);
+						object borderValue = "5";
+						aObj.setAttribute("border", borderValue, 0);
+						borderValue = "red";
+						aObj.setAttribute("bordercolor", borderValue, 0);
 						SPBrowserObject cObj = new SPBrowserObject(aObj);
 						return cObj;
 					}
@@ -859,24 +859,24 @@ namespace FenvoNex {
 		{
 			// Each condition must hold for an element to match, and the first element of the tag
 			// that passes all of them is returned. With an empty condition list, the first element
-			// of that tag matches. A condition that simpleParseEqual cannot split leaves refobj
-			// true, so it filters nothing.
+			// of that tag matches. A condition that simpleParseEqual cannot split leaves
+			// conditionsOk true, so it filters nothing.
 			string[] acondTab = stringCommands.splitQuote(strConditions);
 
 		
 			HTMLDocument aBrowserdoc = (HTMLDocument)this.theBrowserObject.document;
-			IHTMLElementCollection atLeastOneOfObj = (IHTMLElementCollection) aBrowserdoc.getElementsByTagName(strTagName);
-			bool refobj = false;
+			IHTMLElementCollection elementCollection = (IHTMLElementCollection) aBrowserdoc.getElementsByTagName(strTagName);
+			bool conditionsOk = false;
 
 			string attName, attValue;
 
-			foreach (IHTMLElement aObj in atLeastOneOfObj)
+			foreach (IHTMLElement aObj in elementCollection)
 			{
-				// refobj is reset for every condition, and the loop stops at the first failed one,
-				// so its value afterwards covers all conditions checked.
+				// conditionsOk is reset for every condition, and the loop stops at the first failed
+				// one, so its value afterwards covers all conditions checked.
 				for (int i = 0;i<acondTab.Length;i++)
 				{
-					refobj = true;
+					conditionsOk = true;
 					if (stringCommands.simpleParseEqual(acondTab[i], out attName, out attValue) == true)
 					{
 						if (attName == "_text")
@@ -888,7 +888,7 @@ namespace FenvoNex {
 							}
 							if (name.ToString() != attValue) 
 							{
-								refobj = false;
+								conditionsOk = false;
 							}
 						}
 						else if (attName == "_text_contains")
@@ -900,7 +900,7 @@ namespace FenvoNex {
 							}
 							if (name.ToString().IndexOf(attValue) == -1) 
 							{
-								refobj = false;
+								conditionsOk = false;
 							}
 						}
 						else if (attName == "_html_contains")
@@ -912,7 +912,7 @@ namespace FenvoNex {
 							}
 							if (name.ToString().IndexOf(attValue) == -1) 
 							{
-								refobj = false;
+								conditionsOk = false;
 							}
 						}
 						else // An HTML attribute is requested
@@ -926,23 +926,23 @@ namespace FenvoNex {
 							}
 							if (name.ToString() != attValue) 
 							{
-								refobj = false;
+								conditionsOk = false;
 							}
 						}
 					}
-					if (refobj == false)
+					if (conditionsOk == false)
 					{
 						break;
 					}
 				}
-				if (refobj == true)
+				if (conditionsOk == true)
 				{
 					// The match gets a red border of width 5 so it shows in the browser, and this
 					// changes the page's DOM.
-					object ry = "5";
-					aObj.setAttribute("border", ry, 0);
-					ry = "red";
-					aObj.setAttribute("bordercolor", ry, 0);
+					object borderValue = "5";
+					aObj.setAttribute("border", borderValue, 0);
+					borderValue = "red";
+					aObj.setAttribute("bordercolor", borderValue, 0);
 					SPBrowserObject bObj = new SPBrowserObject(aObj);
 					return bObj;
 				}

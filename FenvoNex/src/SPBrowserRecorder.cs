@@ -405,11 +405,11 @@ namespace FenvoNex
 				// No Navigate2 flags, so the page joins the history and Back returns from it. The
 				// URL is trimmed before use.
 				object flags = 0;
-				object targetFrameName = strURL.Trim();
+				object targetURL = strURL.Trim();
 				object postData = null;
 
 
-				localBrowser.Navigate2(ref targetFrameName, ref flags,ref optional,ref postData,ref optional);
+				localBrowser.Navigate2(ref targetURL, ref flags,ref optional,ref postData,ref optional);
             
 				return true;
 			}

@@ -824,18 +824,18 @@ namespace FenvoNex
             // Every loaded assembly with an .exe or .dll location is referenced so generated code
             // can use the host's types; assemblies whose Location throws or is too short are
             // skipped.
-            foreach( Assembly ass in AppDomain.CurrentDomain.GetAssemblies() )
+            foreach( Assembly anAssembly in AppDomain.CurrentDomain.GetAssemblies() )
             {
                 try
                 {
-                    string coreFilename = ass.Location;
+                    string coreFilename = anAssembly.Location;
                     if( coreFilename.Substring(coreFilename.Length-4,4).Equals(".exe"))
                     {
-                        loParameters.ReferencedAssemblies.Add( ass.Location );
+                        loParameters.ReferencedAssemblies.Add( anAssembly.Location );
                     }
                     if( coreFilename.Substring(coreFilename.Length-4,4).Equals(".dll"))
                     {
-                        loParameters.ReferencedAssemblies.Add( ass.Location );
+                        loParameters.ReferencedAssemblies.Add( anAssembly.Location );
                     }
                 }catch(Exception){}
 

@@ -110,11 +110,11 @@ namespace FenvoNex
                 stack.Clear();
                 int line = lines[i].Trim().IndexOf("##");
 
-                int fourSlash = lines[i].Trim().IndexOf("## ");
+                int spacedMarker = lines[i].Trim().IndexOf("## ");
 
                 // A line that starts with "##" but has no "## " gets a space added. Replace
                 // affects every "##" on the line, not just the first.
-                if (line == 0 && fourSlash == -1)
+                if (line == 0 && spacedMarker == -1)
                 {
                     lines[i] = lines[i].Replace("##", "## ");
                 }

@@ -45,8 +45,8 @@ namespace FenvoNex
 				
 				// The callback delegate is created inside the loop and used only during the
 				// synchronous EnumThreadWindows call.
-				NativeWIN32.EnumThreadProc ptrKillPoUp = new NativeWIN32.EnumThreadProc(KillPopUp);
-        		NativeWIN32.EnumThreadWindows(threadId, ptrKillPoUp, IntPtr.Zero);
+				NativeWIN32.EnumThreadProc ptrKillPopUp = new NativeWIN32.EnumThreadProc(KillPopUp);
+        		NativeWIN32.EnumThreadWindows(threadId, ptrKillPopUp, IntPtr.Zero);
 			}
 		}
 

@@ -177,11 +177,11 @@ namespace FenvoNex
 		}
 		public static int countLines(string strSource)
 		{
-			char[] length= new char[1];
-			length[0]='\n';
+			char[] separator= new char[1];
+			separator[0]='\n';
 
 			// One more than the number of '\n' characters, so an empty string counts as 1 line.
-			return strSource.Split(length).Length;
+			return strSource.Split(separator).Length;
 		}
 
 		/// <summary>
@@ -190,9 +190,9 @@ namespace FenvoNex
 		/// </summary>
 		public static string getLine(string source,int lineNumber)
 		{
-			char[] something = 				new char[1];
-			something[0]='\n';
-			string[] split = source.Split(something);
+			char[] separator = 				new char[1];
+			separator[0]='\n';
+			string[] split = source.Split(separator);
 			if (lineNumber==0)
 			{
 				return "";

@@ -48,8 +48,8 @@ namespace ContactPlugIn
 			{
 				// Anchored at both ends, so an element matches only when its entire text is the
 				// number; a parent containing more text is skipped.
-				string pseudo_phon ="^\\(\\d{3}\\)\\s\\d{3}-\\d{4}$";
-				Regex regEx = new Regex(pseudo_phon);
+				string phonePattern ="^\\(\\d{3}\\)\\s\\d{3}-\\d{4}$";
+				Regex regEx = new Regex(phonePattern);
 
 				doc = (mshtml.HTMLDocument)localBrowser.Document;
 				IHTMLElementCollection allHTMLelements = doc.all;
@@ -106,8 +106,8 @@ namespace ContactPlugIn
 
 			public object doFunction(params object[] allparameters)
 			{
-				string pseudo_email = "^([a-zA-Z0-9_\\-\\.]+)@((\\[[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.)|(([a-zA-Z0-9\\-]+\\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\\]?)$";
-				Regex regEx = new Regex(pseudo_email);
+				string emailPattern = "^([a-zA-Z0-9_\\-\\.]+)@((\\[[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.)|(([a-zA-Z0-9\\-]+\\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\\]?)$";
+				Regex regEx = new Regex(emailPattern);
 
 				doc = (mshtml.HTMLDocument)localBrowser.Document;
 				IHTMLElementCollection allHTMLelements = doc.all;
@@ -177,13 +177,11 @@ namespace ContactPlugIn
 		{
 			get
 			{
-				FenvoNex.Plugin.ISPBrowserFunction[] theSPBrowserFunctionss = new FenvoNex.Plugin.ISPBrowserFunction[2];
-				GETPhone gfc = new GETPhone(this.localBrowser);
-				theSPBrowserFunctionss[0] = gfc;
+				FenvoNex.Plugin.ISPBrowserFunction[] theFunctions = new FenvoNex.Plugin.ISPBrowserFunction[2];
+				theFunctions[0] = new GETPhone(this.localBrowser);
 
-				GETEmails mylib = new GETEmails(this.localBrowser);
-				theSPBrowserFunctionss[1] = mylib;
-				return theSPBrowserFunctionss;
+				theFunctions[1] = new GETEmails(this.localBrowser);
+				return theFunctions;
 			}
 		}
 
