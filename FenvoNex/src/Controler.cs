@@ -237,8 +237,7 @@ namespace FenvoNex
         /// </summary>
         public bool hasRegisterPopUps(string strBrowserOrigin)
         {
-            bool hasRegistered = aRegisterPopUp(strBrowserOrigin);
-            return hasRegistered;
+            return aRegisterPopUp(strBrowserOrigin);
          }
 
         public void setEndScript()
@@ -272,8 +271,7 @@ namespace FenvoNex
 		/// </summary>
 		public int[] getFormLocation()
 		{
-			int[] location = aGetFormLocation();
-			return location;
+			return aGetFormLocation();
 		}
 
 		public void NavigComplete()
@@ -313,8 +311,7 @@ namespace FenvoNex
 		/// </summary>
 		public bool getIsRecording()
 		{
-            bool recording = isRecording();
-			return recording;
+            return isRecording();
 		}
 		
 		/// <summary>
@@ -322,8 +319,7 @@ namespace FenvoNex
 		/// </summary>
 		public bool showExtractElementForm(mshtml.IHTMLElement objSrc, SPBrowserRecorder aBRecorder)
 		{
-			bool stopFind = CALL_showExtractElementForm(objSrc, aBRecorder);
-			return stopFind;
+			return CALL_showExtractElementForm(objSrc, aBRecorder);
         }
 
         public void setRecordingWindow(bool isRecordingWindow)

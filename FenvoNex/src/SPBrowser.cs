@@ -10,7 +10,6 @@ using System.IO;
 using System.Net;
 using System.Drawing;
 using System.Reflection;
-using mimetypesMap = System.Collections.Hashtable;
 
 using System.Timers;
 
@@ -305,7 +304,7 @@ namespace FenvoNex
 
             // Passing a zero handle to GetDC returns the device context of the whole screen. Each
             // path past this point must release it with ReleaseDC on the same zero handle.
-            IntPtr dc1 = GetDC(new IntPtr(0));
+            IntPtr dc1 = GetDC(IntPtr.Zero);
             
             if (dc1.ToInt32() == 0)
             {
@@ -338,7 +337,7 @@ namespace FenvoNex
                 g2.Dispose();
                 MyImage.Dispose();
                 g1.Dispose();
-                ReleaseDC(new IntPtr(0), dc1);
+                ReleaseDC(IntPtr.Zero, dc1);
             }
 
             return true;
@@ -393,7 +392,7 @@ namespace FenvoNex
                 return false;
             }
 
-            IntPtr dc1 = GetDC(new IntPtr(0));
+            IntPtr dc1 = GetDC(IntPtr.Zero);
 
             if (dc1.ToInt32() == 0)
             {
@@ -424,7 +423,7 @@ namespace FenvoNex
                 g2.Dispose();
                 MyImage.Dispose();
                 g1.Dispose();
-                ReleaseDC(new IntPtr(0), dc1);
+                ReleaseDC(IntPtr.Zero, dc1);
             }
 
             return true;
@@ -439,9 +438,7 @@ namespace FenvoNex
             if (doc == null)
                 return "";
 
-            String text = doc.body.innerText;
-
-            return text;
+            return doc.body.innerText;
         }
 
         
@@ -459,9 +456,7 @@ namespace FenvoNex
                 return "";
             }
 
-            String html = doc.body.innerHTML;
-
-            return html;
+            return doc.body.innerHTML;
         }
 
         [BMethod("Get the current page HTML without all the comments. ", true)]
@@ -567,18 +562,14 @@ namespace FenvoNex
         [BMethod("Get the current URL for the page the browser is actually viewing. ", true)]
         public String getCurrentURL()
         {
-            String strURL = localBrowser.LocationURL;
-            
-            return strURL;
+            return localBrowser.LocationURL;
         }
 
         [BMethod("Get the current name of the page the browser is actually viewing. ", true)]
         [BSignature("string getCurrentPageName()")]
         public String getCurrentPageName()
         {
-            String strName = localBrowser.LocationName;
-
-            return strName;
+            return localBrowser.LocationName;
         }
 
         [BSignature("bool printCurrentPage()")]
@@ -835,9 +826,7 @@ namespace FenvoNex
         [BSignature("bool isBusy()")]
         public Boolean isBusy()
         {
-            Boolean busy = localBrowser.Busy;
-            
-            return busy;
+            return localBrowser.Busy;
 
         }
 
@@ -1214,8 +1203,7 @@ namespace FenvoNex
                 eltsCol.strParam1 = strTagName;
                 return eltsCol;
             }
-            SPBrowserCollection eltsCol2 = new SPBrowserCollection();
-            return eltsCol2;
+            return new SPBrowserCollection();
         }
         
 
@@ -1312,8 +1300,7 @@ namespace FenvoNex
 
                 return eltsCol;
             }
-            SPBrowserCollection eltsCol2 = new SPBrowserCollection();
-            return eltsCol2;
+            return new SPBrowserCollection();
         }
 
         [BSignature("SPBrowserObject[] getSimilarObjects(SPBrowserObject referenceObject)")]
@@ -1553,10 +1540,9 @@ namespace FenvoNex
         public String[] crawlCurrentURL(int limitOfPages)
         {
             String currentURL;
-            System.Collections.Queue links = new System.Collections.Queue();
 
 
-            currentURL = (String)localBrowser.LocationURL;
+            currentURL = localBrowser.LocationURL;
 
             Spider.WebSpider spider = new Spider.WebSpider(currentURL, limitOfPages);
             spider.Execute(localWebProxy);
@@ -1579,10 +1565,9 @@ namespace FenvoNex
         public String[] brokenLinksCurrentURL(int limitOfPages)
         {
             String currentURL;
-            System.Collections.Queue links = new System.Collections.Queue();
 
 
-            currentURL = (String)localBrowser.LocationURL;
+            currentURL = localBrowser.LocationURL;
 
             Spider.WebSpider spider = new Spider.WebSpider(currentURL, limitOfPages);
             spider.Execute(localWebProxy);
@@ -1617,10 +1602,9 @@ namespace FenvoNex
         public String[] externalLinksCurrentURL(int limitOfPages)
         {
             String currentURL;
-            System.Collections.Queue links = new System.Collections.Queue();
 
 
-            currentURL = (String)localBrowser.LocationURL;
+            currentURL = localBrowser.LocationURL;
 
             Spider.WebSpider spider = new Spider.WebSpider(currentURL, limitOfPages);
             spider.Execute(localWebProxy);
@@ -1670,7 +1654,7 @@ namespace FenvoNex
             // WebRequest.Create, which throws.
             if (strURL == "")
             {
-                strURL=(String) localBrowser.LocationURL;
+                strURL=localBrowser.LocationURL;
             }
 
             String result;
@@ -1698,11 +1682,8 @@ namespace FenvoNex
                     doc.body.innerHTML = result;
                 }
             }
-            catch(Exception e)
+            catch(Exception)
             {
-                String errorMess= e.Message;
-
-
                 // Any failure, including an HTTP error status or a proxy error, returns this fixed
                 // text instead of the exception message.
                 result = "Error while authenticating." ; 

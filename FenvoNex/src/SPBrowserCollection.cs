@@ -190,8 +190,6 @@ namespace FenvoNex
 
 			currentElement = theBrowserObjects[currentPosition];
 
-			string htmlBody = currentElement.innerText;	
-
 			curSPO = new SPBrowserObject(currentElement);
 
 			return true;

@@ -238,7 +238,6 @@ namespace FenvoNex {
  		public Queue getExtractString()
 		{
 			Queue aQueue = new Queue();
-			string theType = theBrowserObject.GetType().ToString();
 
 			aQueue.Clear();
 			string tagName = theBrowserObject.tagName;
@@ -684,8 +683,7 @@ namespace FenvoNex {
 		[BSignature("int getSourceIndex()")]
 		public int getSourceIndex()
 		{
-			int i =this.theBrowserObject.sourceIndex;
-			return i;
+			return this.theBrowserObject.sourceIndex;
 		}
 		 
 		/*
@@ -696,8 +694,6 @@ namespace FenvoNex {
 		public bool shouldWeClick()
 		{
 			string tag =this.theBrowserObject.GetType().ToString();
-
-			string strTagValue = this.theBrowserObject.tagName;
 
 			// Select elements and text, password, file or hidden inputs are filled rather than
 			// clicked, so they return false. Every other element returns true.
@@ -743,8 +739,7 @@ namespace FenvoNex {
 				return "";
 			}
 
-			string strAttributeValue = oAttributeValue.ToString();
-			return strAttributeValue;
+			return oAttributeValue.ToString();
 		}
 
 		[BMethod("Return true if the element contains editable text.", true)]
@@ -828,7 +823,6 @@ namespace FenvoNex {
 			int pos = 0;
 			foreach (IHTMLElement aObj in allElements)
 			{
-				string t = aObj.tagName;
 				if (aObj.tagName.ToUpper() == strTagName.ToUpper())
 				{
 					pos++;
@@ -840,8 +834,7 @@ namespace FenvoNex {
 						aObj.setAttribute("border", borderValue, 0);
 						borderValue = "red";
 						aObj.setAttribute("bordercolor", borderValue, 0);
-						SPBrowserObject cObj = new SPBrowserObject(aObj);
-						return cObj;
+						return new SPBrowserObject(aObj);
 					}
 				}
 			}
@@ -943,8 +936,7 @@ namespace FenvoNex {
 					aObj.setAttribute("border", borderValue, 0);
 					borderValue = "red";
 					aObj.setAttribute("bordercolor", borderValue, 0);
-					SPBrowserObject bObj = new SPBrowserObject(aObj);
-					return bObj;
+					return new SPBrowserObject(aObj);
 				}
 
 			}
@@ -1020,9 +1012,8 @@ namespace FenvoNex {
 					return null;
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string ss = ex.Message;
 				return null;
 			}
 

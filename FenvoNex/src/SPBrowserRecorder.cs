@@ -51,7 +51,6 @@ namespace FenvoNex
 			}
 			public void onafterupdate(IHTMLEventObj e)
 			{
-				IHTMLElement ie = e.srcElement;     
 			}
 			public bool onbeforeactivate(IHTMLEventObj e)
 			{
@@ -483,9 +482,7 @@ namespace FenvoNex
 		}
 		public bool isBusy()
 		{
-			bool busy = localBrowser.Busy;
-
-			return busy;
+			return localBrowser.Busy;
 		}
 		//
 		// detects automatically all input objects in the form (before navigation to another page)

@@ -615,7 +615,7 @@ namespace FenvoNex
             string[] arrayCommand = new string[aMethodSPBrowser.Length + iAddedCommandsCount];
             for ( int i = 0; i < aMethodSPBrowser.Length; i++) 
             {
-                MethodInfo itemCommand = (MethodInfo)aMethodSPBrowser[i];
+                MethodInfo itemCommand = aMethodSPBrowser[i];
                 string strBOMethod = "";
                 object[] attributes = itemCommand.GetCustomAttributes(false);
                 foreach(System.Attribute anAttribute in attributes)
@@ -707,7 +707,7 @@ namespace FenvoNex
             string tmpCommentStr = "";
             for ( int i = 0; i < Methods.Length; i++) 
             {
-                MethodInfo Command = (MethodInfo)Methods[i];
+                MethodInfo Command = Methods[i];
                 strBOMethodSignature = "";
                 strBOMethodComment = "";
                 object[] attributes = Command.GetCustomAttributes(false);
@@ -771,7 +771,7 @@ namespace FenvoNex
 
             for ( int i = 0; i < Methods.Length; i++) 
             {
-                MethodInfo Command = (MethodInfo)Methods[i];
+                MethodInfo Command = Methods[i];
                 if(strCmd == Command.Name) 
                 { 
                     // Returns the full type name, e.g. "FenvoNex.SPBrowserObject", which is the
@@ -789,7 +789,7 @@ namespace FenvoNex
 
             for ( int i = 0; i < Methods.Length; i++) 
             {
-                MethodInfo Command = (MethodInfo)Methods[i];
+                MethodInfo Command = Methods[i];
                 if(strCmd == Command.Name) 
                 { 
                     return Command.ReturnType.ToString(); 
@@ -805,7 +805,7 @@ namespace FenvoNex
 
             for ( int i = 0; i < Methods.Length; i++) 
             {
-                MethodInfo Command = (MethodInfo)Methods[i];
+                MethodInfo Command = Methods[i];
                 if(strCmd == Command.Name) 
                 { 
                     return Command.ReturnType.ToString(); 
