@@ -144,16 +144,16 @@ namespace FenvoNex.Compiler
 				string strObject =  strTrimmed.Substring(2, (equalPos - 2)); 
 				// The match spans "##", the target, "=", the source and one more character. So the
 				// source length is the match length minus the target length minus 4.
-				string strVarVar =  strTrimmed.Substring((equalPos + 1), matchReThree.Length - strObject.Length - 4); 
+				string strSourceObject =  strTrimmed.Substring((equalPos + 1), matchReThree.Length - strObject.Length - 4); 
 				
-				int intVarVarplusDotPos = strCommand.IndexOf(strVarVar + ".");
-				returnMethod = strCommand.Substring((intVarVarplusDotPos + strVarVar.Length +1)); 
+				int intSourcePlusDotPos = strCommand.IndexOf(strSourceObject + ".");
+				returnMethod = strCommand.Substring((intSourcePlusDotPos + strSourceObject.Length +1)); 
 				
 				int trailingParenthesisPos = returnMethod.IndexOf("(");
 				string strRetMethod = returnMethod.Substring(0, (trailingParenthesisPos) );
 
 				returnMacroThree[1] = strObject;
-				returnMacroThree[2] = strVarVar;
+				returnMacroThree[2] = strSourceObject;
 				returnMacroThree[0] = returnMethod;
 				returnMacroThree[4] = strRetMethod;
 				returnMacroThree[5] = strCommand;
