@@ -830,11 +830,9 @@ namespace FenvoNex {
 					{
 						// The found element is outlined in red as a visible marker, which changes
 						// the page.
-						object borderValue = "5";
-						aObj.setAttribute("border", borderValue, 0);
-						borderValue = "red";
-						aObj.setAttribute("bordercolor", borderValue, 0);
-						return new SPBrowserObject(aObj);
+						SPBrowserObject foundObject = new SPBrowserObject(aObj);
+						foundObject.setRedBorder();
+						return foundObject;
 					}
 				}
 			}
@@ -932,11 +930,9 @@ namespace FenvoNex {
 				{
 					// The match gets a red border of width 5 so it shows in the browser, and this
 					// changes the page's DOM.
-					object borderValue = "5";
-					aObj.setAttribute("border", borderValue, 0);
-					borderValue = "red";
-					aObj.setAttribute("bordercolor", borderValue, 0);
-					return new SPBrowserObject(aObj);
+					SPBrowserObject foundObject = new SPBrowserObject(aObj);
+					foundObject.setRedBorder();
+					return foundObject;
 				}
 
 			}
