@@ -175,7 +175,7 @@ namespace FenvoNex.Tests
                     context.Response.StatusCode = 407;
                     content = "";
                 }
-                else if (pages.TryGetValue(path, out content) || (path == "/private.html" && pages.TryGetValue(path, out content)))
+                else if (pages.TryGetValue(path, out content))
                 {
                     context.Response.StatusCode = 200;
                 }
