@@ -303,7 +303,7 @@ namespace FenvoNex.Tests
         {
             string dir = Start.Folder("page.html", "<html><body>x</body></html>");
             string output = Start.Script(dir,
-                "## browser.goToURL(" + Q(Path.Combine(dir, "page.html")) + ");",
+                StartTests.GoTo(dir),
                 "## killed = browser.KillPopUp(\"Some title\");",
                 "## sent = browser.SendKeyToWindow(\"Some title\", \"{ENTER}\");",
                 "## printed = browser.printCurrentPage();",

@@ -19,7 +19,7 @@ namespace FenvoNex.Tests
         {
             string dir = Start.Folder("page.html", ContactsPage);
             string output = Start.Script(dir,
-                "## browser.goToURL(@\"" + Path.Combine(dir, "page.html") + "\");",
+                StartTests.GoTo(dir),
                 "## phones = browser.getPhoneNumbers();",
                 "## mails = browser.getEmails();",
                 "## browser.getEmails();",

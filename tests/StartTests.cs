@@ -16,7 +16,7 @@ namespace FenvoNex.Tests
             return Start.Folder("page.html", "<html><head><title>Team</title></head><body><p id='a'>Ann</p><p>Bob</p></body></html>");
         }
 
-        private static string GoTo(string dir)
+        internal static string GoTo(string dir)
         {
             return "## browser.goToURL(@\"" + Path.Combine(dir, "page.html") + "\");";
         }
