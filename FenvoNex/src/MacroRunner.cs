@@ -57,7 +57,6 @@ namespace FenvoNex
 		/// </summary>
 		private string[] prepareScript(string strScriptFile)
 		{
-			loadPlugins();
 			string[] scriptLines = File.ReadAllLines(strScriptFile, stringCommands.GetFileEncoding(strScriptFile));
 			ScriptCreator aCreator = ScriptCreator.Create();
 			aCreator.Clear();
