@@ -26,10 +26,9 @@ namespace FenvoNex.Compiler
 			foreach (String sourceInputLine in sourceInputLines)
 			{
 				counter++;
-				string strCommand = (string)sourceInputLine;
 				try
 				{
-					String[] parsedString = getCommandPattern(strCommand);
+					String[] parsedString = getCommandPattern(sourceInputLine);
 					for  (int j=0; j<6; j++)
 					{
 						returnValue[counter,j] = parsedString[j];
