@@ -89,9 +89,9 @@ namespace FenvoNex
         {
             try
 			{
-				Binder obj = Type.DefaultBinder;
+				Binder B = Type.DefaultBinder;
 				object[] args = { };
-				compiledObject.GetType().InvokeMember("dispose", BindingFlags.InvokeMethod, obj, compiledObject, args);
+				compiledObject.GetType().InvokeMember("dispose", BindingFlags.InvokeMethod, B, compiledObject, args);
 			}
 			catch(Exception e)
 			{
